@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace MelvaDex.VelvaRex.Views.MyBookingDetails.FullItinerary
+{
+    public partial class TourDetailsPage : ContentPage
+    {
+        /// <summary>
+        /// Derives from ContentPage directly, unlike the voucher pages built on BasePage.
+        /// </summary>
+        public TourDetailsPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
