@@ -15,13 +15,4 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails {
         /// </summary>
         public ItineraryDayUnion ItineraryDay { get; set; }
     }
-
-    // Converter classes to cast either { ... } or [ { ... } ]
-    // to List<ItineraryDay> 
-    public partial struct ItineraryDayUnion {
-        /// <summary>
-        /// Only the list form is declared in this part, so the single-day field is not set here.
-        /// </summary>
-        public List<ItineraryDay> ItineraryDayArray;
-    }
 }

@@ -1,0 +1,9 @@
+using System;
+
+namespace MelvaDex.CommonCode.EventData
+{
+    public class TimerEventArgs : EventArgs
+    {
+        public TimeSpan TimeRemaining { get; set; }
+    }
+}
