@@ -4,7 +4,11 @@ namespace MelvaDex.VelvaRex
 	using MelvaDex.CommonCode.Events;
 	using MelvaDex.CommonCode.Helpers;
 	using MelvaDex.CommonCode.Services;
+	using MelvaDex.VelvaRex.DataServices;
+	using MelvaDex.VelvaRex.Dialogs;
 	using MelvaDex.VelvaRex.Resources;
+	using MelvaDex.VelvaRex.Services;
+	using MelvaDex.VelvaRex.Views;
 	using Microsoft.AppCenter;
 	using Microsoft.AppCenter.Analytics;
 	using Microsoft.AppCenter.Crashes;
@@ -124,6 +128,40 @@ namespace MelvaDex.VelvaRex
 				Console.WriteLine(navigationResult.Exception);
 				Debugger.Break();
 			}
+		}
+
+		/// <summary>
+		/// Registers the app's data services and services (one instance each), its pages and its
+		/// dialogs; IAppDataHelper and IKeyboardHelper come from the platform initializer.
+		/// </summary>
+		protected override void RegisterTypes(IContainerRegistry containerRegistry)
+		{
+			// Data services
+			containerRegistry.RegisterSingleton<IStatusDataService, StatusDataService>();
+			containerRegistry.RegisterSingleton<IIdentityDataService, IdentityDataService>();
+			containerRegistry.RegisterSingleton<IAccountDataService, AccountDataService>();
+			containerRegistry.RegisterSingleton<IBookingDataService, BookingDataService>();
+			containerRegistry.RegisterSingleton<INotificationDataService, NotificationDataService>();
+			containerRegistry.RegisterSingleton<ICorrespondenceDataService, CorrespondenceDataService>();
+			containerRegistry.RegisterSingleton<IMarketingDataService, MarketingDataService>();
+			containerRegistry.RegisterSingleton<IWeatherDataService, WeatherDataService>();
+			containerRegistry.RegisterSingleton<INotesAndRemindersDataService, NotesAndRemindersDataService>();
+
+			// Services
+			containerRegistry.RegisterSingleton<IItineraryProductsExtractorService, ItineraryProductsExtractorService>();
+			containerRegistry.RegisterSingleton<ILocalNotificationService, LocalNotificationService>();
+			containerRegistry.RegisterSingleton<ILocalTimeService, LocalTimeService>();
+
+			// Pages
+			containerRegistry.RegisterForNavigation<NavigationPage>();
+			containerRegistry.RegisterForNavigation<LaunchPage>();
+			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+
+			// Dialogs
+			containerRegistry.RegisterDialog<GetUserDetailsDialog>();
+			containerRegistry.RegisterDialog<InvalidCredentialsDialog>();
+			containerRegistry.RegisterDialog<VerifyAccountDialog>();
+			containerRegistry.RegisterDialog<DeleteAccountDialog>();
 		}
 
 		protected override void OnStart()

@@ -22,7 +22,6 @@ using Prism.Unity;
 
 using Akavache;
 
-using MelvaDex.CommonCode.Enumerations;
 using MelvaDex.CommonCode.Events;
 using MelvaDex.CommonCode.Helpers;
 using MelvaDex.CommonCode.Models;

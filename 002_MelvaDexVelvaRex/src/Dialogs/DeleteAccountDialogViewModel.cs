@@ -1,7 +1,6 @@
 using System;
 using MelvaDex.CommonCode.Exceptions;
 using MelvaDex.CommonCode.Helpers;
-using MelvaDex.CommonCode.Models.ServiceRequests;
 using MelvaDex.VelvaRex.DataServices;
 using Microsoft.AppCenter.Analytics;
 using Prism.Commands;

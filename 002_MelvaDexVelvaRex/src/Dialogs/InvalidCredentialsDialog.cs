@@ -11,6 +11,18 @@ namespace MelvaDex.VelvaRex.Dialogs
 {
     public partial class InvalidCredentialsDialog : Frame, IDisposable
     {
+        #region Fields
+
+        private Button xTryAgainBtn;
+        private Entry xRefEntry;
+        private Entry xFirstNameEntry;
+        private Entry xLastNameEntry;
+        private Button xGetUsernameReminderBtn;
+        private Button xGetPasswordReminderBtn;
+        private Grid xRootGrid;
+
+        #endregion
+
         /// <summary>
         /// Builds the dialog in code; messages 1 and 2 and Try Again show only while
         /// IsForgotLoginDetailsRequest is false, message 3 only while true.

@@ -13,7 +13,7 @@ using Prism.Navigation;
 using Prism.Services;
 
 using MelvaDex.VelvaRex.DataServices;
-using MelvaDex.CommonCode.Extensions;
+using Status = MelvaDex.CommonCode.Models.MyBookingDetails.Status;
 using MelvaDex.CommonCode.Models;
 using MelvaDex.CommonCode.Events;
 using MelvaDex.CommonCode.Helpers;

@@ -178,7 +178,7 @@ namespace MelvaDex.VelvaRex.ViewModels
         {
             Analytics.TrackEvent(ChangeUsernameSettingTapped, new Dictionary<string, string> { { "LoginId", Settings.LoginId.ToString() } });
 
-            await m_navigationService.NavigateAsync(nameof(Views.ChangeUsernamePage));
+            await m_navigationService.NavigateAsync("ChangeUsernamePage");
         }
 
         private DelegateCommand m_changePasswordCommand;
@@ -193,7 +193,7 @@ namespace MelvaDex.VelvaRex.ViewModels
         {
             Analytics.TrackEvent(ChangePasswordSettingTapped, new Dictionary<string, string> { { "LoginId", Settings.LoginId.ToString() } });
 
-            await m_navigationService.NavigateAsync(nameof(Views.ChangePasswordPage));
+            await m_navigationService.NavigateAsync("ChangePasswordPage");
         }
 
         private DelegateCommand<bool?> m_toggleHideCancelledBookingsSettingCommand;

@@ -553,7 +553,7 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                         try
                         {
-                            isLoggedOut = await m_accountDataService.Logout(isGlobalLogout: true);
+                            isLoggedOut = await m_accountDataService.Logout(globalLogout: true);
                         }
                         catch (ServiceAuthenticationException)
                         {
@@ -561,7 +561,7 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                             if (isAccessTokenRefreshed)
                             {
-                                isLoggedOut = await m_accountDataService.Logout(isGlobalLogout: true);
+                                isLoggedOut = await m_accountDataService.Logout(globalLogout: true);
                             }
                         }
 
@@ -877,7 +877,7 @@ namespace MelvaDex.VelvaRex.ViewModels
                     {
                         // Server-side removal must succeed before the cache is pruned. On failure
                         // the local bookings are kept and the user is asked to retry.
-                        isSuccess = await m_bookingDataService.SyncBookingsAsync();
+                        isSuccess = await m_bookingDataService.SyncBookingsAsync(Array.Empty<string>());
                     }
                     catch (ServiceAuthenticationException)
                     {
@@ -885,7 +885,7 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                         if (isAccessTokenRefreshed)
                         {
-                            isSuccess = await m_bookingDataService.SyncBookingsAsync();
+                            isSuccess = await m_bookingDataService.SyncBookingsAsync(Array.Empty<string>());
                         }
                     }
 

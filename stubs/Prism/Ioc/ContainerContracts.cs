@@ -30,7 +30,7 @@ namespace Prism.Ioc
     {
         public static T Resolve<T>(this IContainerProvider provider) => (T)provider.Resolve(typeof(T));
 
-        public static bool IsRegistered(this IContainerProvider provider, Type type, string name) => ((IContainerRegistry)provider).IsRegistered(type, name);
+        internal static bool IsRegistered(this IContainerProvider provider, Type type, string name) => ((IContainerRegistry)provider).IsRegistered(type, name);
     }
 
     public static class IContainerRegistryExtensions

@@ -3,7 +3,6 @@ using MelvaDex.CommonCode.Models.MyBookingDetails;
 using MelvaDex.VelvaRex.DataServices;
 using MelvaDex.VelvaRex.Resources;
 using MelvaDex.VelvaRex.Services;
-using MelvaDex.VelvaRex.Views.MyBookingDetails;
 using Prism.Common;
 using Prism.Navigation;
 using Prism.Services;
@@ -346,7 +345,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
             {
                 Payments.Add(payment);
             }
-            else if (itineraryDoc?.Payments?.Payment.PaymentArray is Payment[] payments)
+            else if (itineraryDoc?.Payments?.Payment.PaymentArray is List<Payment> payments)
             {
                 foreach (var pay in payments)
                 {
@@ -372,7 +371,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
             {
                 PricingItems.Add(pricingItem);
             }
-            else if (itineraryDoc?.Pricing?.PricingItem.PricingItemArray is PricingItem[] pricingItems)
+            else if (itineraryDoc?.Pricing?.PricingItem.PricingItemArray is List<PricingItem> pricingItems)
             {
                 foreach (var pricItem in pricingItems)
                 {
@@ -421,7 +420,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
                     MiscellaneousProducts.Add(miscellaneous);
                 }
             }
-            else if (itineraryDoc?.Miscellaneous.TypeArray is Miscellaneous[] miscellaneousArray)
+            else if (itineraryDoc?.Miscellaneous.TypeArray is List<Miscellaneous> miscellaneousArray)
             {
                 foreach (var misc in miscellaneousArray)
                 {
@@ -493,7 +492,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
             {
                 Amendments.Add(amendment);
             }
-            else if (itineraryDoc?.Amendments?.Amendment.StringArray is string[] amendments)
+            else if (itineraryDoc?.Amendments?.Amendment.StringArray is List<string> amendments)
             {
                 foreach (var amendm in amendments)
                 {
@@ -530,7 +529,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
             IsBusy = true;
 
             if (Connectivity.NetworkAccess == NetworkAccess.Internet &&
-                await m_statusDataService.IsDatabaseReachableAsync(showDisplayAlert: false) &&  
+                await m_statusDataService.IsDatabaseReachableAsync(maskErrors: true) &&  
                 await m_bookingDataService.GetUpdatedBookingDetailsAsync(m_myBooking))
             {
                 CheckBookingStatusBeforeUpdatingPriceSummaryData();
@@ -565,7 +564,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
         private async Task CheckForUpdatedPriceSummaryDataAsync()
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet &&
-                await m_statusDataService.IsDatabaseReachableAsync(showDisplayAlert: false) &&
+                await m_statusDataService.IsDatabaseReachableAsync(maskErrors: true) &&
                 !IsBusy)  
             {
                 m_isCheckingForUpdatesInBackground = true;

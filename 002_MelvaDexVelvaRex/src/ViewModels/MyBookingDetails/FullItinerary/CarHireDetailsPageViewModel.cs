@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MelvaDex.CommonCode.Extensions;
 using MelvaDex.CommonCode.Helpers;
 using MelvaDex.CommonCode.Models;
 using MelvaDex.VelvaRex.Resources;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using MelvaDex.CommonCode.Constants;
 using MelvaDex.CommonCode.Exceptions;
 using MelvaDex.CommonCode.Helpers;
 using MelvaDex.CommonCode.Models.MyBookingDetails;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using MelvaDex.CommonCode.Exceptions;
 using MelvaDex.VelvaRex.DataServices;
 using MelvaDex.VelvaRex.Resources;
-using MelvaDex.VelvaRex.ViewModels.MyBookings;
 using Microsoft.AppCenter.Analytics;
 using Prism.Commands;
 using Prism.Navigation;

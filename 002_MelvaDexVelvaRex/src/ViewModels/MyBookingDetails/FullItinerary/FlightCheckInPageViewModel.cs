@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using MelvaDex.CommonCode.Services;
 using MelvaDex.VelvaRex.Resources;
-using MelvaDex.VelvaRex.Services.Telemetry;
 using Microsoft.AppCenter.Analytics;
 using Prism.AppModel;
 using Prism.Commands;

@@ -12,7 +12,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using MelvaDex.CommonCode.Helpers;
 using MelvaDex.CommonCode.Models;
-using MelvaDex.CommonCode.Models.FullItinerary;
 using MelvaDex.CommonCode.Models.MyBookingDetails;
 using Microsoft.AppCenter.Analytics;
 using MelvaDex.VelvaRex.DataServices;
@@ -324,7 +323,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
 
                 // The third argument opens the notes page modally, which is why that page has its
                 // own close command.
-                await m_navigationService.NavigateAsync(nameof(ItineraryNotesPage), navigationParameters, true);
+                await m_navigationService.NavigateAsync("ItineraryNotesPage", navigationParameters, true);
             }
         }
 
@@ -350,7 +349,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                     { "productId", MyHotelStartViewModel.MyDisplayRoom.ProductId }
                 };
 
-                await m_navigationService.NavigateAsync(nameof(MyWeatherForecastPage), navigationParameters, false);
+                await m_navigationService.NavigateAsync("MyWeatherForecastPage", navigationParameters, false);
             }
         }
 
@@ -375,7 +374,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                     { "booking", m_myBooking }
                 };
 
-                await m_navigationService.NavigateAsync(nameof(CurrencyRatesPage), navigationParameters, false);
+                await m_navigationService.NavigateAsync("CurrencyRatesPage", navigationParameters, false);
             }
         }
 

@@ -113,7 +113,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                 { "itineraryVouchers", MyItineraryVouchers },
                 { "selectedItineraryVoucherProductId", MyHotelStartProduct.MyDisplayRoom.ProductId.ToString() }                
             };
-            await m_navigationService.NavigateAsync(nameof(EmailVouchersPage), navigationParameters);
+            await m_navigationService.NavigateAsync("EmailVouchersPage", navigationParameters);
         }
         #endregion Overrides
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 
-using MelvaDex.CommonCode.Models.FullItinerary;
 using MelvaDex.CommonCode.Models.MyBookingDetails;
 using Prism.Mvvm;
 

@@ -7,7 +7,6 @@ using Microsoft.AppCenter.Analytics;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
-using MelvaDex.CommonCode.Constants;
 using Prism.Services;
 using MelvaDex.CommonCode.Helpers;
 
