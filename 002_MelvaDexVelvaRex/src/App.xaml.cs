@@ -156,6 +156,15 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NavigationPage>();
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+			containerRegistry.RegisterForNavigation<CustomNavigationPage>();
+			containerRegistry.RegisterForNavigation<InitialLoginRegisterPage>();
+			containerRegistry.RegisterForNavigation<LoginPage>();
+			containerRegistry.RegisterForNavigation<RegisterPage>();
+			containerRegistry.RegisterForNavigation<VerifyAccountPage>();
+			containerRegistry.RegisterForNavigation<ForgotPasswordPage>();
+			containerRegistry.RegisterForNavigation<ResetPasswordPage>();
+			containerRegistry.RegisterForNavigation<UsernameReminderPage>();
+			containerRegistry.RegisterForNavigation<NoBookingsPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();
