@@ -8,7 +8,10 @@ namespace MelvaDex.VelvaRex
 	using MelvaDex.VelvaRex.Dialogs;
 	using MelvaDex.VelvaRex.Resources;
 	using MelvaDex.VelvaRex.Services;
+	using MelvaDex.VelvaRex.ViewModels;
 	using MelvaDex.VelvaRex.Views;
+	using MelvaDex.VelvaRex.Views.MyBookingDetails;
+	using MelvaDex.VelvaRex.Views.MyBookingDetails.FullItinerary;
 	using Microsoft.AppCenter;
 	using Microsoft.AppCenter.Analytics;
 	using Microsoft.AppCenter.Crashes;
@@ -156,6 +159,15 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NavigationPage>();
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+			containerRegistry.RegisterForNavigation<TravelAdvicePage>();
+			containerRegistry.RegisterForNavigation<PriceSummaryPage>();
+			containerRegistry.RegisterForNavigation<HotelVoucherPage>();
+			containerRegistry.RegisterForNavigation<TourVoucherPage>();
+			containerRegistry.RegisterForNavigation<CarHireVoucherPage>();
+			containerRegistry.RegisterForNavigation<ExcursionVoucherPage>();
+			containerRegistry.RegisterForNavigation<TransferVoucherPage>();
+			containerRegistry.RegisterForNavigation<GreenFeeVoucherPage, GreenFeeVoucherPageViewModel>();
+			containerRegistry.RegisterForNavigation<EmailVouchersPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();

@@ -4,7 +4,6 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace MelvaDex.VelvaRex.Views.MyBookingDetails {
-	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class TravelAdvicePage : BasePage {
 
 		/// <summary>
@@ -33,7 +32,7 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails {
 				Style = (Style)GetStaticResource ("DafPriceSummaryLabelStyleB"),
 				HorizontalOptions = LayoutOptions.Start
 			};
-			nameScope.RegisterName ("xPaymentLabel", paymentLabel);
+			((INameScope)nameScope).RegisterName ("xPaymentLabel", paymentLabel);
 			Grid.SetColumn (paymentLabel, 0);
 			paymentLabel.SetBinding (Label.FontAttributesProperty, new Binding ("Label", converter: (IValueConverter)GetStaticResource ("PaymentLabelToFontAttributesConverter")));
 			paymentLabel.SetBinding (Label.TextProperty, new Binding ("Label"));

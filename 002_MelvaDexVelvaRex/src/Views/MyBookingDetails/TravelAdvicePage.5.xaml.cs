@@ -55,17 +55,5 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
         };
       });
     }
-
-    /// <summary>
-    /// Page resources override application resources of the same key. A key found in neither makes
-    /// the application dictionary indexer throw, so every style and converter key must exist
-    /// somewhere.
-    /// </summary>
-    private object GetStaticResource(string key)
-    {
-      if (this.Resources != null && this.Resources.TryGetValue(key, out object value))
-        return value;
-      return Application.Current.Resources[key];
-    }
   }
 }

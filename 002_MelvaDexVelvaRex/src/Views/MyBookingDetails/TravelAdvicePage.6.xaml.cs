@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelvaDex.VelvaRex.Views.MyBookingDetails {
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TravelAdvicePage : BasePage
     {
         private DataTemplate CreateVoucherItemTemplate()

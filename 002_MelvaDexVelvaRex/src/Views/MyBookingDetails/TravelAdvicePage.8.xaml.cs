@@ -10,14 +10,13 @@ using Xamarin.Forms.Xaml;
 
 namespace MelvaDex.VelvaRex.Views.MyBookingDetails
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class TravelAdvicePage : BasePage
 	{
 		#region Methods
 
 		#region Navigation methods
 
-		public override string GetNameOfPageForAnalytics()
+		public string GetNameOfPageForAnalytics()
 		{
 			// The analytics name is fixed; changing it splits this page's reporting history.
 			return "travel_advice_tab_itinerary_booking_detail";
@@ -94,6 +93,27 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
 				return new ViewCell
 				{
 					View = stackLayout
+				};
+			}
+		}
+
+		private sealed class CertificateVaccinationTemplate
+		{
+			/// <summary>
+			/// Builds one row per certificate vaccination; the item is the description text itself.
+			/// </summary>
+			internal object LoadDataTemplate()
+			{
+				var certificateVaccinationLabel = new ScaledLabel
+				{
+					Margin = new Thickness(0, 0, 0, 5),
+					Style = (Style)Application.Current.Resources["DafTravelAdviceLabelStyleB"]
+				};
+				certificateVaccinationLabel.SetBinding(Label.TextProperty, ".");
+
+				return new ViewCell
+				{
+					View = certificateVaccinationLabel
 				};
 			}
 		}

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelvaDex.VelvaRex.Views.MyBookingDetails
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TravelAdvicePage : BasePage
     {
         private DataTemplate CreateAdviceTextCellTemplate()
@@ -49,21 +48,6 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
 
                 return new ViewCell { View = layout };
             });
-        }
-
-        /// <summary>
-        /// Looks up the page's own resources first, then falls back to the application dictionary.
-        /// The indexer on Application.Current.Resources throws if the key is missing at both
-        /// levels, and the cast throws if the value isn't a Style.
-        /// </summary>
-        private Style FindStyle(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                return (Style)value;
-            }
-
-            return (Style)Application.Current.Resources[key];
         }
     }
 }

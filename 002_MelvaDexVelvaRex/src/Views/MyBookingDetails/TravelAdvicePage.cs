@@ -3,11 +3,28 @@ using MelvaDex.CommonCode.CustomControls;
 
 namespace MelvaDex.VelvaRex.Views.MyBookingDetails
 {
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\MyBookingDetails\\TravelAdvicePage.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class TravelAdvicePage : global::MelvaDex.VelvaRex.Views.BasePage
     {
         private const string AdviceLabelStyleKey = "DafTravelAdviceLabelStyleB";
+
+        /// <summary>
+        /// Gives each list of the page its code-built row template.
+        /// </summary>
+        private void SetListTemplates()
+        {
+            this.xPricingItemsListView.ItemTemplate = new DataTemplate(this.CreatePaymentCell);
+            this.xPaymentsListView.ItemTemplate = new DataTemplate(this.LoadDataTemplate);
+            this.xMiscellaneousListView.ItemTemplate = this.CreateTravelAdviceItemTemplate();
+            this.xAmendmentsListView.ItemTemplate = CreateAdviceTextTemplate();
+            this.xVouchersListView.ItemTemplate = this.CreateVoucherItemTemplate();
+            this.xStatusCodesListView.ItemTemplate = this.CreateStatusItemTemplate();
+            this.xPassportsListView.ItemTemplate = new DataTemplate(this.LoadTravelAdviceTemplate);
+            this.xVisasListView.ItemTemplate = new DataTemplate(this.LoadSecondTravelAdviceTemplate);
+            this.xTicketsListView.ItemTemplate = this.CreateDescriptionCellTemplate();
+            this.xRailCodesListView.ItemTemplate = this.CreateAdviceTextCellTemplate();
+            this.xVaccinationsListView.ItemTemplate = new DataTemplate(new CountryTravelAdviceTemplate().LoadDataTemplate);
+            this.xHealthAdviceListView.ItemTemplate = this.CreateDescriptionCellTemplate();
+        }
 
         private static DataTemplate CreateVoucherDescriptionTemplate()
         {

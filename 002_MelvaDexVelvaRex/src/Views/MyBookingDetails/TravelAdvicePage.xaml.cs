@@ -12,6 +12,7 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
         public TravelAdvicePage()
         {
             InitializeComponent();
+            SetListTemplates();
             // Every section shares one handler, so a new section must be wired here and handled in
             // OnExpanderClicked.
             xPriceSummaryExpander.Clicked += OnExpanderClicked;

@@ -13,6 +13,7 @@ using MelvaDex.CommonCode.Models;
 using MelvaDex.VelvaRex.DataServices;
 using MelvaDex.CommonCode.Exceptions;
 using MelvaDex.VelvaRex.Views;
+using MelvaDex.VelvaRex.Views.MyBookingDetails.FullItinerary;
 
 namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
 {
@@ -113,7 +114,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                 { "itineraryVouchers", MyItineraryVouchers },
                 { "selectedItineraryVoucherProductId", MyHotelStartProduct.MyDisplayRoom.ProductId.ToString() }                
             };
-            await m_navigationService.NavigateAsync("EmailVouchersPage", navigationParameters);
+            await m_navigationService.NavigateAsync(nameof(EmailVouchersPage), navigationParameters);
         }
         #endregion Overrides
     }
