@@ -8,7 +8,9 @@ namespace MelvaDex.VelvaRex
 	using MelvaDex.VelvaRex.Dialogs;
 	using MelvaDex.VelvaRex.Resources;
 	using MelvaDex.VelvaRex.Services;
+	using MelvaDex.VelvaRex.ViewModels;
 	using MelvaDex.VelvaRex.Views;
+	using MelvaDex.VelvaRex.Views.MyBookingDetails;
 	using Microsoft.AppCenter;
 	using Microsoft.AppCenter.Analytics;
 	using Microsoft.AppCenter.Crashes;
@@ -156,6 +158,7 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NavigationPage>();
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+			containerRegistry.RegisterForNavigation<MyFullItineraryDetailsPage, MyFullItineraryDetailsPageViewModel>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();
