@@ -159,6 +159,7 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NavigationPage>();
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+			containerRegistry.RegisterForNavigation<MyFullItineraryDetailsPage, MyFullItineraryDetailsPageViewModel>();
 			containerRegistry.RegisterForNavigation<TravelAdvicePage>();
 			containerRegistry.RegisterForNavigation<PriceSummaryPage>();
 			containerRegistry.RegisterForNavigation<HotelVoucherPage>();
