@@ -194,6 +194,8 @@ namespace MelvaDex.Device
 				picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, text, StringComparison.OrdinalIgnoreCase)));
 			else
 				((InputView)found.t.Element).Text = text;
+			// The line ends as the keyboard's return key does.
+			(found.t.Element as Entry)?.SendCompleted();
 			return null;
 		}
 

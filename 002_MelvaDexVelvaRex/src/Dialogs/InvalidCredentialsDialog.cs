@@ -158,7 +158,7 @@ namespace MelvaDex.VelvaRex.Dialogs
                 xRefMessage.Text = Translate("ReferenceNumberLabel");
 
                 // Ref Entry Control
-                xRefEntry = new Entry();
+                xRefEntry = new Entry { AutomationId = nameof(xRefEntry) };
                 xRefEntry.SetValue(Entry.MarginProperty, new Thickness(0, 0, 0, 12));
                 xRefEntry.SetValue(VisualElement.VisualProperty, new VisualTypeConverter().ConvertFromInvariantString("Material"));
                 xRefEntry.SetValue(Entry.CharacterSpacingProperty, 15d);
@@ -193,7 +193,7 @@ namespace MelvaDex.VelvaRex.Dialogs
                 xFirstNameMessage.Text = Translate("FirstNameLabel");
 
                 // First Name Entry Control
-                xFirstNameEntry = new Entry();
+                xFirstNameEntry = new Entry { AutomationId = nameof(xFirstNameEntry) };
                 xFirstNameEntry.SetValue(Entry.MarginProperty, new Thickness(0, 0, 0, 12));
                 xFirstNameEntry.SetValue(VisualElement.VisualProperty, new VisualTypeConverter().ConvertFromInvariantString("Material"));
                 xFirstNameEntry.SetValue(Entry.CharacterSpacingProperty, 2d);
@@ -226,7 +226,7 @@ namespace MelvaDex.VelvaRex.Dialogs
                 xLastNameMessage.Text = Translate("LastNameLabel");
                 
                 // Last Name Entry Control
-                xLastNameEntry = new Entry();
+                xLastNameEntry = new Entry { AutomationId = nameof(xLastNameEntry) };
                 xLastNameEntry.SetValue(Entry.MarginProperty, new Thickness(0, 0, 0, 24));
                 xLastNameEntry.SetValue(VisualElement.VisualProperty, new VisualTypeConverter().ConvertFromInvariantString("Material"));
                 xLastNameEntry.SetValue(Entry.CharacterSpacingProperty, 2d);
