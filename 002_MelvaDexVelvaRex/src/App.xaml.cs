@@ -8,7 +8,10 @@ namespace MelvaDex.VelvaRex
 	using MelvaDex.VelvaRex.Dialogs;
 	using MelvaDex.VelvaRex.Resources;
 	using MelvaDex.VelvaRex.Services;
+	using MelvaDex.VelvaRex.ViewModels;
 	using MelvaDex.VelvaRex.Views;
+	using MelvaDex.VelvaRex.Views.MyBookingDetails;
+	using MelvaDex.VelvaRex.Views.MyBookingDetails.FullItinerary;
 	using Microsoft.AppCenter;
 	using Microsoft.AppCenter.Analytics;
 	using Microsoft.AppCenter.Crashes;
@@ -165,6 +168,16 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<ResetPasswordPage>();
 			containerRegistry.RegisterForNavigation<UsernameReminderPage>();
 			containerRegistry.RegisterForNavigation<NoBookingsPage>();
+			containerRegistry.RegisterForNavigation<MyFullItineraryDetailsPage, MyFullItineraryDetailsPageViewModel>();
+			containerRegistry.RegisterForNavigation<TravelAdvicePage>();
+			containerRegistry.RegisterForNavigation<PriceSummaryPage>();
+			containerRegistry.RegisterForNavigation<HotelVoucherPage>();
+			containerRegistry.RegisterForNavigation<TourVoucherPage>();
+			containerRegistry.RegisterForNavigation<CarHireVoucherPage>();
+			containerRegistry.RegisterForNavigation<ExcursionVoucherPage>();
+			containerRegistry.RegisterForNavigation<TransferVoucherPage>();
+			containerRegistry.RegisterForNavigation<GreenFeeVoucherPage, GreenFeeVoucherPageViewModel>();
+			containerRegistry.RegisterForNavigation<EmailVouchersPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();
