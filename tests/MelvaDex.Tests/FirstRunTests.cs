@@ -32,6 +32,17 @@ public class FirstRunTests
     }
 
     [Fact]
+    public void FindBooking_OverTravelledBooking_OffersTheAccountButNotTheBookingAlone()
+    {
+        using var app = new AppSession();
+        app.Store.Bookings.Single(b => (string)b["shortRef"] == "MX2001")["departureDate"] = "2020-01-01T00:00:00";
+
+        var step = Identify(app, "MX2001", "Sam", "Taylor");
+        Assert.Contains("(Register)", step);
+        Assert.DoesNotContain("(View booking)", step);
+    }
+
+    [Fact]
     public async Task SignUp_TakenUsernameAndWeakPasswordAreRefused_ThenTheLinkVerifiesAndDoneOpensTheBookings()
     {
         using var app = new AppSession();
