@@ -11,6 +11,7 @@ namespace MelvaDex.VelvaRex
 	using MelvaDex.VelvaRex.ViewModels;
 	using MelvaDex.VelvaRex.Views;
 	using MelvaDex.VelvaRex.Views.MyBookingDetails;
+	using MelvaDex.VelvaRex.Views.MyBookingDetails.FullItinerary;
 	using Microsoft.AppCenter;
 	using Microsoft.AppCenter.Analytics;
 	using Microsoft.AppCenter.Crashes;
@@ -159,6 +160,12 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
 			containerRegistry.RegisterForNavigation<MyFullItineraryDetailsPage, MyFullItineraryDetailsPageViewModel>();
+			containerRegistry.RegisterForNavigation<FlightCheckInPage>();
+			containerRegistry.RegisterForNavigation<HotelDetailsPage>();
+			containerRegistry.RegisterForNavigation<ItineraryNotesPage>();
+			containerRegistry.RegisterForNavigation<CarHireDetailsPage>();
+			containerRegistry.RegisterForNavigation<FullTourItineraryPage>();
+			containerRegistry.RegisterForNavigation<TourDetailsPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();

@@ -126,7 +126,8 @@ namespace MelvaDex.Device
 					this.Add($"[{KindOf(input)} {this.NameOf(input) ?? input.Placeholder}: {value}]", input.Text, input, null, input.Placeholder);
 					return;
 				case Picker picker:
-					this.Add($"[Picker {this.NameOf(picker) ?? picker.Title}: {picker.SelectedItem}]", picker.SelectedItem?.ToString(), picker, null, picker.Title);
+					var selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : null;
+					this.Add($"[Picker {this.NameOf(picker) ?? picker.Title}: {selected}]", selected, picker, null, picker.Title);
 					return;
 				case Switch toggle:
 					this.Add($"<Switch{this.NameOf(toggle)?.Insert(0, " ")}: {(toggle.IsToggled ? "on" : "off")}>", null, toggle, () => toggle.IsToggled = !toggle.IsToggled);

@@ -17,6 +17,7 @@ using Microsoft.AppCenter.Analytics;
 using MelvaDex.VelvaRex.DataServices;
 using MelvaDex.VelvaRex.Resources;
 using MelvaDex.VelvaRex.Views;
+using MelvaDex.VelvaRex.Views.MyBookingDetails.FullItinerary;
 using MelvaDex.CommonCode.Exceptions;
 
 namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
@@ -323,7 +324,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
 
                 // The third argument opens the notes page modally, which is why that page has its
                 // own close command.
-                await m_navigationService.NavigateAsync("ItineraryNotesPage", navigationParameters, true);
+                await m_navigationService.NavigateAsync(nameof(ItineraryNotesPage), navigationParameters, true);
             }
         }
 
