@@ -284,7 +284,7 @@ public class Store
 				["lastUpdated"] = (string)this.m_seed["ratesUpdated"], ["currencyCode"] = (string)r["currencyCode"]
 			}).ToArray());
 		json["isTravelled"] = Departure(booking) < DateTime.Today;
-		json["isSuspended"] = false;
+		json["isSuspended"] ??= false;
 		json["hasExcursions"] = this.Offers((long?)booking["websiteLocationNodeId"] ?? 0)?.Count > 0;
 		json["isAccountBooking"] = isAccount;
 		json["isLinkeeBooking"] = isLinkee;
