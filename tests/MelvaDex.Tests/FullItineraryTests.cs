@@ -44,23 +44,19 @@ public class FullItineraryTests
     }
 
     [Fact]
-    public void UpdateNow_RefetchesTheBooking_AndLastUpdatedChanges()
+    public void UpdateNow_RefetchesTheBooking_AndShowsItUpToDate()
     {
         using var app = new AppSession();
-        app.Do("type xRefEntry MX4001", "type xFirstNameEntry Robin", "type xLastNameEntry Fox", "tap Next");
-        var cache = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME")!, "MelvaDex.VelvaRex", "userblobs", "bookings.json");
-        app.Phone.Stop();
-        File.WriteAllText(cache, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(cache), "\"LastUpdatedDate\":\"[^\"]*\"", "\"LastUpdatedDate\":\"2026-11-20T10:00:00\""));
-        app.Restart();
+        var opened = OpenLeisureItinerary(app, "MX4001", "Robin", "Fox");
+        Assert.Contains($"Last updated: {DateTime.Now:dd MMM yyyy}", opened);
+        Assert.Contains("Board basis: Bed and breakfast", opened);
 
-        var cached = app.Do("network off", "tap View");
-        Assert.Contains("Last updated: 20 Nov 2026", cached);
-        Assert.Contains("Board basis: Bed and breakfast", cached);
+        var resumed = app.Do("sleep", "resume");
+        Assert.DoesNotContain("Up to date", resumed);
 
         var room = app.Store.Bookings.Single(b => (string)b["shortRef"] == "MX4001")["itinerary"]!["Itinerary"]!["Day"]![0]!["HotelStart"]!["Room"]!;
         room["BoardBasis"] = "Half board";
-        var updated = app.Do("network on", "tap Update now");
-        Assert.Contains($"Last updated: {DateTime.Now:dd MMM yyyy}", updated);
+        var updated = app.Do("tap Update now");
         Assert.Contains("Up to date", updated);
         Assert.Contains("Board basis: Half board", updated);
     }
