@@ -61,6 +61,112 @@ public class FullItineraryTests
         Assert.Contains("Board basis: Half board", updated);
     }
 
+    private static string OpenSkippedItinerary(AppSession app, string reference, string first, string last)
+    {
+        return app.Do($"type xRefEntry {reference}", $"type xFirstNameEntry {first}", $"type xLastNameEntry {last}", "tap Next", "tap View booking", "tap View");
+    }
+
+    [Fact]
+    public void FlightCheckIn_CopiesTheLocator_NotifiesAndOpensTheAirlinesSite()
+    {
+        using var app = new AppSession();
+        OpenSkippedItinerary(app, "MX1001", "Alex", "Morgan");
+
+        var page = app.Do("tap #3");
+        Assert.Contains("== FlightCheckInPage: Flight check-in ==", page);
+        Assert.Contains("Iberia booking reference", page);
+        Assert.Contains("QX7P2L", page);
+
+        app.Do("tap Continue");
+        Assert.Contains("clipboard: QX7P2L", app.Phone.Actions);
+        Assert.Contains("notification: Airline booking reference copied / QX7P2L", app.Phone.Actions);
+        Assert.Matches(@"browser: https://\S+/IB", app.Phone.Actions);
+        Assert.Contains("== MyFullItineraryDetailsPage", app.Do("tap Cancel"));
+    }
+
+    [Fact]
+    public void FlightCheckIn_WithoutALocatorOrOnlineCheckIn_ShowsItsAlert()
+    {
+        using var app = new AppSession();
+        OpenSkippedItinerary(app, "MX1001", "Alex", "Morgan");
+
+        var pending = app.Do("tap #6");
+        Assert.Contains("!! alert: Online check-in | Online check-in is not open yet", pending);
+        Assert.Contains("You can check in with Iberia once online check-in opens.", pending);
+
+        var unavailable = app.Do("answer OK", "tap #22");
+        Assert.Contains("!! alert: Check in | Please check in with British Airways", unavailable);
+        Assert.Contains("Online check-in is not available in this app for this flight.", unavailable);
+        Assert.Contains("== MyFullItineraryDetailsPage", unavailable);
+    }
+
+    [Fact]
+    public void LoyaltyInfo_ListsTheLoyaltyCards()
+    {
+        using var app = new AppSession();
+        OpenSkippedItinerary(app, "MX1001", "Alex", "Morgan");
+
+        Assert.Contains("!! alert: Airline loyalty cards | IB12345678 - Mr Alex Morgan", app.Do("tap #4"));
+    }
+
+    [Fact]
+    public void HotelDetails_ShowsStars_DialsTheHotel_OpensTheMap_AndTheCommentsModal()
+    {
+        using var app = new AppSession();
+        OpenSkippedItinerary(app, "MX1001", "Alex", "Morgan");
+
+        var hotel = app.Do("tap #12");
+        Assert.Contains("== HotelDetailsPage: Hotel ==", hotel);
+        Assert.Equal(5, hotel.Split('\n').Count(l => l.Trim() == "*"));
+        Assert.Contains("Room type: Single room", hotel);
+
+        app.Do("tap +34 952 603 000");
+        Assert.Contains("dial: +34 952 603 000", app.Phone.Actions);
+        app.Do("tap Map");
+        Assert.Contains("browser: https://api.hotelmaps.example/app/map/hotel/555", app.Phone.Actions);
+
+        var notes = app.Do("tap Itinerary notes");
+        Assert.Contains("== ItineraryNotesPage: Itinerary notes ==", notes);
+        Assert.Contains("Interconnecting room requested.", notes);
+        Assert.Contains("== HotelDetailsPage", app.Do("tap Close"));
+    }
+
+    [Fact]
+    public void CarHireDetails_ShowsTheCar_AndItsNotes()
+    {
+        using var app = new AppSession();
+        OpenSkippedItinerary(app, "MX1001", "Alex", "Morgan");
+
+        var car = app.Do("tap Car hire");
+        Assert.Contains("== CarHireDetailsPage: Car hire ==", car);
+        Assert.Contains("Pick-up: Malaga Maria Zambrano station", car);
+        Assert.Contains("Sol Car Hire", car);
+
+        Assert.Contains("Bring your driving licence and a credit card.", app.Do("tap Itinerary notes"));
+        Assert.Contains("== CarHireDetailsPage", app.Do("tap Close"));
+    }
+
+    [Fact]
+    public void TourItinerary_KeepsTheDayPickerAndTheDayListInStep()
+    {
+        using var app = new AppSession();
+        OpenSkippedItinerary(app, "MX1002", "Alex", "Morgan");
+
+        var tour = app.Do("tap Tour");
+        Assert.Contains("== FullTourItineraryPage: Escorted tour ==", tour);
+        Assert.Contains("[Picker xTourDayPicker: Day 1: Sun 21 February]", tour);
+        Assert.Contains("Welcome dinner by the river.", tour);
+
+        var picked = app.Do("type xTourDayPicker Day 5: Thu 25 February");
+        Assert.Contains("\nDay 5: Thu 25 February\n", picked);
+
+        var listed = app.Do("tap Ayutthaya");
+        Assert.Contains("[Picker xTourDayPicker: Day 3: Tue 23 February]", listed);
+
+        var beforeTheTour = app.Do("tap Day 0: Sat 20 February");
+        Assert.Contains("[Picker xTourDayPicker: Day 3: Tue 23 February]", beforeTheTour);
+    }
+
     [Fact]
     public void HotelDetails_WithoutATelephoneNumber_ShowsStarsAndTheNoNumberAlert()
     {
