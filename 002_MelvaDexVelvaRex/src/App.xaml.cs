@@ -156,6 +156,9 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NavigationPage>();
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+			containerRegistry.RegisterForNavigation<AddBookingPage>();
+			containerRegistry.RegisterForNavigation<DiallerContactPage>();
+			containerRegistry.RegisterForNavigation<HelpPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();

@@ -222,6 +222,8 @@ namespace MelvaDex.Device
 		{
 			var structured = view as StructuredItemsView;
 			this.WalkExtra(structured?.Header);
+			if (view is CarouselView carousel)
+				Carousel.Attach(carousel);
 			var items = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
 			if (items.Count == 0)
 				this.WalkExtra(view.EmptyView);
@@ -249,7 +251,7 @@ namespace MelvaDex.Device
 			else if (view is SelectableItemsView multiple && multiple.SelectionMode == SelectionMode.Multiple)
 				tap = () => { if (!multiple.SelectedItems.Remove(item)) multiple.SelectedItems.Add(item); };
 			else if (view is CarouselView carousel)
-				tap = () => carousel.CurrentItem = item;
+				tap = () => Carousel.Show(carousel, view.ItemsSource.Cast<object>().ToList().IndexOf(item));
 			if (tap == null)
 				this.Walk(content);
 			else

@@ -17,7 +17,8 @@ public sealed class AppSession : IDisposable
     private readonly string m_folder = Directory.CreateTempSubdirectory("melvadex").FullName;
     private readonly string[] m_args;
 
-    public AppSession()
+    /// <param name="start">Extra console arguments, e.g. "--start", "HelpPage".</param>
+    public AppSession(params string[] start)
     {
         var port = FreePort();
         var data = Path.Combine(this.m_folder, "data.json");
@@ -26,7 +27,7 @@ public sealed class AppSession : IDisposable
         this.m_server.StartAsync().GetAwaiter().GetResult();
         this.Store = this.m_server.Services.GetRequiredService<Store>();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", this.m_folder);
-        this.m_args = new[] { "--server", $"127.0.0.1:{port}" };
+        this.m_args = new[] { "--server", $"127.0.0.1:{port}" }.Concat(start).ToArray();
         this.Screen = this.Phone.Start(this.m_args);
     }
 

@@ -1,0 +1,160 @@
+using Xunit;
+
+namespace MelvaDex.Tests;
+
+/// <summary>
+/// The bookings home against the server: the carousel, refresh, adding and deleting bookings, contact us,
+/// help, and the app going to the background and back.
+/// </summary>
+public class BookingsHomeTests
+{
+    /// <summary>Logged out: MX4001 (a leisure passenger, added on Next), then MX2001 added from the home menu.</summary>
+    private static AppSession TwoBookingsLoggedOut()
+    {
+        var app = new AppSession();
+        app.Do("type xRefEntry MX4001", "type xFirstNameEntry Robin", "type xLastNameEntry Fox", "tap Next");
+        app.Do("tap Add a", "type xRefEntry MX2001", "type xFirstNameEntry Sam", "type xLastNameEntry Taylor", "tap Submit");
+        return app;
+    }
+
+    private static string LocalTime(string zone) =>
+        TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById(zone)).ToString("HH:mm");
+
+    /// <summary>Changes a booking on the server as its booking system would: a new destination, a newer status date.</summary>
+    private static void ChangeOnServer(AppSession app, string shortRef, string destination)
+    {
+        var booking = app.Store.Bookings.First(b => (string)b["shortRef"] == shortRef);
+        booking["destination"] = destination;
+        booking["lastStatusChanged"] = DateTime.UtcNow.ToString("o");
+    }
+
+    [Fact]
+    public void ViewBookings_CarouselShowsEachBooking_ScrollButtonsMove_AndLocalTimeTicks()
+    {
+        using var app = TwoBookingsLoggedOut();
+
+        Assert.Contains("== MyBookingsHomePage: My bookings ==", app.Screen);
+        Assert.Contains("Lisbon\n   MX4001\n   Monday 3 May 2027", app.Screen.Replace("\r", ""));
+        Assert.Contains("Orlando\n   MX2001\n   Thursday 5 August 2027", app.Screen.Replace("\r", ""));
+        var before = LocalTime("America/New_York");
+        Assert.Contains(before, app.Screen);
+        Assert.Contains("(<)", app.Screen);
+        Assert.DoesNotContain("(>)", app.Screen);
+
+        var first = app.Do("tap <");
+        Assert.Contains("(>)", first);
+        Assert.DoesNotContain("(<)", first);
+        Assert.Contains("booking reference MX4001", app.Do("tap Contact"));
+        Assert.Contains("booking reference MX2001", app.Do("back", "tap >", "tap Contact"));
+
+        // LocalTimeService ticks once a minute: the destination's clock moves on with it.
+        app.Do("back");
+        Thread.Sleep(TimeSpan.FromSeconds(61));
+        var after = app.Do("look");
+        Assert.DoesNotContain(before, after);
+        Assert.True(after.Contains(LocalTime("America/New_York")) || after.Contains(TimeZoneInfo.ConvertTime(DateTime.Now.AddMinutes(-1), TimeZoneInfo.FindSystemTimeZoneById("America/New_York")).ToString("HH:mm")));
+        Assert.Empty(app.Phone.Crashes);
+    }
+
+    [Fact]
+    public void Refresh_StartupListShowsTheServersChange_AndUpdateBookingFetchesDetails()
+    {
+        using var app = TwoBookingsLoggedOut();
+        ChangeOnServer(app, "MX2001", "Miami");
+
+        var restarted = app.Restart();
+        Assert.Contains("!! alert: Bookings updated | Your bookings have been updated.", restarted);
+        Assert.Contains("Miami", app.Do("answer OK"));
+
+        var updated = app.Do("tap Update");
+        Assert.DoesNotContain("!! alert:", updated);
+        Assert.Contains("(Update\nbooking)", updated.Replace("\r", ""));
+        Assert.Empty(app.Phone.Crashes);
+    }
+
+    [Fact]
+    public void AddBooking_SelectsIt_SameBookingAgainGoesBack_EmptyFieldAlerts_AndIsKeptAfterRestart()
+    {
+        using var app = TwoBookingsLoggedOut();
+        Assert.Contains("(<)", app.Screen);
+        Assert.Contains("booking reference MX2001", app.Do("tap Contact"));
+
+        var empty = app.Do("back", "tap Add a", "tap Submit");
+        Assert.Contains("!! alert: Missing details | Please enter the booking reference, first name and last name.", empty);
+
+        var again = app.Do("answer OK", "type xRefEntry MX4001", "type xFirstNameEntry Robin", "type xLastNameEntry Fox", "tap Submit");
+        Assert.Contains("== MyBookingsHomePage", again);
+        Assert.Contains("(>)", again);
+        Assert.Equal(2, again.Split("MX4001").Length);
+
+        var restarted = app.Restart();
+        Assert.Contains("MX4001", restarted);
+        Assert.Contains("MX2001", restarted);
+        Assert.Empty(app.Phone.Crashes);
+    }
+
+    [Fact]
+    public void DeleteBooking_RemovesTheSelectedAfterConfirm_AndTheLastOneLoggedOutLeadsToLaunchPage()
+    {
+        using var app = TwoBookingsLoggedOut();
+
+        var declined = app.Do("tap Delete booking", "answer No");
+        Assert.Contains("MX2001", declined);
+
+        var asked = app.Do("tap Delete booking");
+        Assert.Contains("!! alert: Delete booking | Are you sure you want to delete this booking? [Yes] [No]", asked);
+        var deleted = app.Do("answer Yes");
+        Assert.DoesNotContain("MX2001", deleted);
+        Assert.Contains("MX4001", deleted);
+        Assert.DoesNotContain("MX2001", app.Restart());
+
+        var last = app.Do("tap Delete booking", "answer Yes");
+        Assert.Contains("== LaunchPage", last);
+        Assert.Contains("== LaunchPage", app.Restart());
+        Assert.Empty(app.Phone.Crashes);
+    }
+
+    [Fact]
+    public void ContactUs_ShowsTheBookingsTravelManagers_AndCallsOrEmailsThem()
+    {
+        using var app = TwoBookingsLoggedOut();
+
+        var contact = app.Do("tap Contact");
+        Assert.Contains("== DiallerContactPage", contact);
+        Assert.Contains("Priya and Tom are your travel managers.", contact);
+        Assert.Contains("24-hour emergency line", contact);
+
+        app.Do("tap 020 7000 0000");
+        Assert.Contains("dial: 020 7000 0000", app.Phone.Actions);
+        app.Do("tap 07700 900 123");
+        Assert.Contains("dial: 07700 900 123", app.Phone.Actions);
+        app.Do("tap travel@melvadex.example");
+        Assert.Contains("email: travel@melvadex.example / Email sent from CyvoTec App - Booking Reference MX2001", app.Phone.Actions);
+
+        Assert.Contains("== MyBookingsHomePage", app.Do("tap Cancel"));
+        Assert.Empty(app.Phone.Crashes);
+    }
+
+    [Fact]
+    public void HelpPage_ShowsTheAppVersion()
+    {
+        using var app = new AppSession("--start", "HelpPage");
+
+        Assert.Contains("== HelpPage ==\nHelp\n", app.Screen.Replace("\r", ""));
+        Assert.Contains($"Version {typeof(MelvaDex.VelvaRex.App).Assembly.GetName().Version.ToString(3)}", app.Screen);
+        Assert.Empty(app.Phone.Crashes);
+    }
+
+    [Fact]
+    public void SleepAndResume_ReachTheHomeViewModel_WhichRefreshesOnResume()
+    {
+        using var app = TwoBookingsLoggedOut();
+
+        Assert.Contains("(the app is in the background: resume)", app.Do("sleep"));
+        ChangeOnServer(app, "MX4001", "Porto");
+        var resumed = app.Do("resume");
+        Assert.Contains("Porto", resumed);
+        Assert.DoesNotContain("!! alert:", resumed);
+        Assert.Empty(app.Phone.Crashes);
+    }
+}
