@@ -81,6 +81,7 @@ public class BookingsHomeTests
 
         var empty = app.Do("back", "tap Add a", "tap Submit");
         Assert.Contains("!! alert: Missing details | Please enter the booking reference, first name and last name.", empty);
+        Assert.Contains("(Log in)", empty);
 
         var again = app.Do("answer OK", "type xRefEntry MX4001", "type xFirstNameEntry Robin", "type xLastNameEntry Fox", "tap Submit");
         Assert.Contains("== MyBookingsHomePage", again);
