@@ -17,6 +17,19 @@ public class BookingsHomeTests
         return app;
     }
 
+    /// <summary>Logged in as Alex Morgan (MX1002, MX1001 on the account), then MX2001 added by hand from the home menu.</summary>
+    private static AppSession LoggedInWithAHandAddedBooking()
+    {
+        var app = new AppSession();
+        app.Do("type xRefEntry MX1001", "type xFirstNameEntry Alex", "type xLastNameEntry Morgan", "tap Next");
+        app.Do("type xUsernameEntry alex.morgan@example.com", "type xPasswordEntry Sunshine2027", "tap Log in");
+        app.Do("tap Add a", "type xRefEntry MX2001", "type xFirstNameEntry Sam", "type xLastNameEntry Taylor", "tap Submit");
+        return app;
+    }
+
+    private static long ServerId(AppSession app, string shortRef) =>
+        MelvaDex.Server.Store.Id(app.Store.Bookings.First(b => (string)b["shortRef"] == shortRef));
+
     private static string LocalTime(string zone) =>
         TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById(zone)).ToString("HH:mm");
 
@@ -29,42 +42,46 @@ public class BookingsHomeTests
     }
 
     [Fact]
-    public void ViewBookings_CarouselShowsEachBooking_ScrollButtonsMove_AndLocalTimeTicks()
+    public void ViewBookings_AfterALogin_CarouselShowsAccountAndHandAddedBookings_ScrollButtonsMove_AndLocalTimeTicks()
     {
-        using var app = TwoBookingsLoggedOut();
+        using var app = LoggedInWithAHandAddedBooking();
 
-        Assert.Contains("== MyBookingsHomePage: My bookings ==", app.Screen);
-        Assert.Contains("Lisbon\n   MX4001\n   Monday 3 May 2027", app.Screen.Replace("\r", ""));
-        Assert.Contains("Orlando\n   MX2001\n   Thursday 5 August 2027", app.Screen.Replace("\r", ""));
-        var before = LocalTime("America/New_York");
-        Assert.Contains(before, app.Screen);
-        Assert.Contains("(<)", app.Screen);
-        Assert.DoesNotContain("(>)", app.Screen);
+        var home = app.Screen.Replace("\r", "");
+        Assert.Contains("== MyBookingsHomePage: My bookings ==", home);
+        Assert.Contains("Bangkok\n   MX1002\n   Saturday 20 February 2027", home);
+        Assert.Contains("Malaga\n   MX1001\n   Saturday 12 June 2027", home);
+        Assert.Contains("Orlando\n   MX2001\n   Thursday 5 August 2027", home);
+        var before = LocalTime("Asia/Bangkok");
+        Assert.Contains(before, home);
+        Assert.Contains("(<)", home);
+        Assert.DoesNotContain("(>)", home);
 
-        var first = app.Do("tap <");
-        Assert.Contains("(>)", first);
+        var middle = app.Do("tap <");
+        Assert.Contains("(<)", middle);
+        Assert.Contains("(>)", middle);
+        Assert.Contains("booking reference MX1001", app.Do("tap Contact"));
+        var first = app.Do("back", "tap <");
         Assert.DoesNotContain("(<)", first);
-        Assert.Contains("booking reference MX4001", app.Do("tap Contact"));
-        Assert.Contains("booking reference MX2001", app.Do("back", "tap >", "tap Contact"));
+        Assert.Contains("booking reference MX1002", app.Do("tap Contact"));
 
         // LocalTimeService ticks once a minute: the destination's clock moves on with it.
         app.Do("back");
         Thread.Sleep(TimeSpan.FromSeconds(61));
         var after = app.Do("look");
         Assert.DoesNotContain(before, after);
-        Assert.True(after.Contains(LocalTime("America/New_York")) || after.Contains(TimeZoneInfo.ConvertTime(DateTime.Now.AddMinutes(-1), TimeZoneInfo.FindSystemTimeZoneById("America/New_York")).ToString("HH:mm")));
+        Assert.True(after.Contains(LocalTime("Asia/Bangkok")) || after.Contains(TimeZoneInfo.ConvertTime(DateTime.Now.AddMinutes(-1), TimeZoneInfo.FindSystemTimeZoneById("Asia/Bangkok")).ToString("HH:mm")));
         Assert.Empty(app.Phone.Crashes);
     }
 
     [Fact]
-    public void Refresh_StartupListShowsTheServersChange_AndUpdateBookingFetchesDetails()
+    public void Refresh_LoggedIn_TheListFetchedOnStartShowsTheServersChange_AndUpdateBookingFetchesDetails()
     {
-        using var app = TwoBookingsLoggedOut();
-        ChangeOnServer(app, "MX2001", "Miami");
+        using var app = LoggedInWithAHandAddedBooking();
+        ChangeOnServer(app, "MX1001", "Granada");
 
         var restarted = app.Restart();
         Assert.Contains("!! alert: Bookings updated | Your bookings have been updated.", restarted);
-        Assert.Contains("Miami", app.Do("answer OK"));
+        Assert.Contains("Granada\n   MX1001", app.Do("answer OK").Replace("\r", ""));
 
         var updated = app.Do("tap Update");
         Assert.DoesNotContain("!! alert:", updated);
@@ -95,7 +112,7 @@ public class BookingsHomeTests
     }
 
     [Fact]
-    public void DeleteBooking_RemovesTheSelectedAfterConfirm_AndTheLastOneLoggedOutLeadsToLaunchPage()
+    public void DeleteBooking_LoggedOut_RemovesTheSelectedAfterConfirm_AndTheLastOneLeadsToLaunchPage()
     {
         using var app = TwoBookingsLoggedOut();
 
@@ -112,6 +129,24 @@ public class BookingsHomeTests
         var last = app.Do("tap Delete booking", "answer Yes");
         Assert.Contains("== LaunchPage", last);
         Assert.Contains("== LaunchPage", app.Restart());
+        Assert.Empty(app.Phone.Crashes);
+    }
+
+    [Fact]
+    public void DeleteBooking_LoggedIn_TheHandAddedLeavesTheServersSet_AnAccountBookingCannotBeDeleted()
+    {
+        using var app = LoggedInWithAHandAddedBooking();
+        var alex = app.Store.AccountByUsername("alex.morgan@example.com");
+        Assert.Contains(ServerId(app, "MX2001"), alex.Added);
+
+        var deleted = app.Do("tap Delete booking", "answer Yes");
+        Assert.DoesNotContain("MX2001", deleted);
+        Assert.DoesNotContain(ServerId(app, "MX2001"), alex.Added);
+
+        var account = app.Do("tap Delete booking");
+        Assert.DoesNotContain("!! alert:", account);
+        Assert.Contains("MX1001", account);
+        Assert.Contains("MX1002", account);
         Assert.Empty(app.Phone.Crashes);
     }
 
