@@ -17,8 +17,7 @@ public sealed class AppSession : IDisposable
     private readonly string m_folder = Directory.CreateTempSubdirectory("melvadex").FullName;
     private readonly string[] m_args;
 
-    /// <param name="start">Extra console arguments, e.g. "--start", "HelpPage".</param>
-    public AppSession(params string[] start)
+    public AppSession(params string[] extraArgs)
     {
         var port = FreePort();
         var data = Path.Combine(this.m_folder, "data.json");
@@ -27,7 +26,7 @@ public sealed class AppSession : IDisposable
         this.m_server.StartAsync().GetAwaiter().GetResult();
         this.Store = this.m_server.Services.GetRequiredService<Store>();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", this.m_folder);
-        this.m_args = new[] { "--server", $"127.0.0.1:{port}" }.Concat(start).ToArray();
+        this.m_args = new[] { "--server", $"127.0.0.1:{port}" }.Concat(extraArgs).ToArray();
         this.Screen = this.Phone.Start(this.m_args);
     }
 
