@@ -184,6 +184,9 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<CarHireDetailsPage>();
 			containerRegistry.RegisterForNavigation<FullTourItineraryPage>();
 			containerRegistry.RegisterForNavigation<TourDetailsPage>();
+			containerRegistry.RegisterForNavigation<AddBookingPage>();
+			containerRegistry.RegisterForNavigation<DiallerContactPage>();
+			containerRegistry.RegisterForNavigation<HelpPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();
