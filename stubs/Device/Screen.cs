@@ -131,6 +131,9 @@ namespace MelvaDex.Device
 				case Switch toggle:
 					this.Add($"<Switch{this.NameOf(toggle)?.Insert(0, " ")}: {(toggle.IsToggled ? "on" : "off")}>", null, toggle, () => toggle.IsToggled = !toggle.IsToggled);
 					return;
+				case RadioButton radio:
+					this.Add($"<Radio {radio.Content}: {(radio.IsChecked ? "on" : "off")}>", radio.Content?.ToString(), radio, () => radio.IsChecked = true);
+					return;
 				case CheckBox check:
 					this.Add($"<CheckBox{this.NameOf(check)?.Insert(0, " ")}: {(check.IsChecked ? "on" : "off")}>", null, check, () => check.IsChecked = !check.IsChecked);
 					return;

@@ -206,29 +206,11 @@ namespace MelvaDex.VelvaRex.ViewModels
         }
 
         /// <summary>
-        /// Only every eighth call is acted on; the first seven of each run return early, and the
-        /// counter restarts at zero once it reaches the limit.
+        /// Each switch change is acted on. The switch set back after a failure comes while IsBusy
+        /// is still true, so CanExecute keeps it from sending a second request to the server.
         /// </summary>
         private async void ExecuteToggleHideCancelledBookingsSettingCommand(bool? parameter)
         {
-            m_hideCancelledBookingsToggleCounter++;
-
-            // With the limit at 8, calls 1 to 7 return here and call 8 goes on.
-            if (m_hideCancelledBookingsToggleCounter < HideCancelledBookingsSettingViewBindings)
-                return;
-
-            m_hideCancelledBookingsToggleCounter = 0;
-
-            // After a failed update the switch is set back from code below, and that change comes
-            // through this command again. This flag makes the next full count of calls be skipped
-            // once, so the revert does not send a second request to the server.
-            if (m_resetHideCancelledBookingsToogleAfterFailure)
-            {
-                m_resetHideCancelledBookingsToogleAfterFailure = false;
-                return;
-            }
-
-            // A null parameter still uses up a full count of calls but does nothing else.
             if (parameter != null)
             {
                 IsBusy = true;
@@ -282,10 +264,6 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                                 await m_dialogService.DisplayAlertAsync(AppResources.ToggleSettingStatusTitleAlert, AppResources.ToggleSettingErrorStatusMessageAlert, AppResources.CancelBtnAlert);
 
-                                // The flag is set before the switch is moved back, so the call
-                                // that the revert causes is skipped.
-                                m_resetHideCancelledBookingsToogleAfterFailure = true;
-
                                 // On failure the switch returns to off, its value before the
                                 // user's change.
                                 IsHideCancelledBookingsSettingOn = false;
@@ -321,8 +299,6 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                                 await m_dialogService.DisplayAlertAsync(AppResources.ToggleSettingStatusTitleAlert, AppResources.ToggleSettingErrorStatusMessageAlert, AppResources.CancelBtnAlert);
 
-                                m_resetHideCancelledBookingsToogleAfterFailure = true;
-
                                 // On failure the switch returns to on, its value before the user's
                                 // change.
                                 IsHideCancelledBookingsSettingOn = true;
@@ -351,25 +327,10 @@ namespace MelvaDex.VelvaRex.ViewModels
         }
 
         /// <summary>
-        /// This follows the same pattern as the cancelled-bookings toggle: count calls, skip once
-        /// after a failure, then update the server. Here the limit is 4, so calls 1 to 3 return
-        /// early and call 4 goes on.
+        /// This follows the same pattern as the cancelled-bookings toggle.
         /// </summary>
         private async void ExecuteToggleHidePricingIfLoggedOutSettingCommand(bool? parameter)
         {
-            m_hidePricingUnlessLoggedInToggleCounter++;
-
-            if (m_hidePricingUnlessLoggedInToggleCounter < HidePricingIfLoggedOutSettingViewBindings)
-                return;
-
-            m_hidePricingUnlessLoggedInToggleCounter = 0;
-
-            if (m_resetHidePricingUnlessLoggedInToogleAfterFailure)
-            {
-                m_resetHidePricingUnlessLoggedInToogleAfterFailure = false;
-                return;
-            }
-
             if (parameter != null)
             {
                 IsBusy = true;
@@ -413,10 +374,6 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                                 await m_dialogService.DisplayAlertAsync(AppResources.ToggleSettingStatusTitleAlert, AppResources.ToggleSettingErrorStatusMessageAlert, AppResources.CancelBtnAlert);
 
-                                // The flag is set before the switch is moved back, so the call
-                                // that the revert causes is skipped.
-                                m_resetHidePricingUnlessLoggedInToogleAfterFailure = true;
-
                                 IsHidePricingIfLoggedOutSettingOn = false;
                             }
                         }
@@ -446,8 +403,6 @@ namespace MelvaDex.VelvaRex.ViewModels
                                 Analytics.TrackEvent(HidePricingUnlessLoggedInSwitchToggled, new Dictionary<string, string> { { "Status", "Failed - Still enabled - Failed to change setting server side" }, { "LoginId", Settings.LoginId.ToString() } });
 
                                 await m_dialogService.DisplayAlertAsync(AppResources.ToggleSettingStatusTitleAlert, AppResources.ToggleSettingErrorStatusMessageAlert, AppResources.CancelBtnAlert);
-
-                                m_resetHidePricingUnlessLoggedInToogleAfterFailure = true;
 
                                 IsHidePricingIfLoggedOutSettingOn = true;
                             }
@@ -530,24 +485,11 @@ namespace MelvaDex.VelvaRex.ViewModels
         }
 
         /// <summary>
-        /// The call counter and skip-after-revert flag work as in the other toggles, with a limit
-        /// of 4. Unlike them, turning this on checks the device instead of the server.
+        /// Works as the other toggles. Unlike them, turning this on checks the device instead of
+        /// the server.
         /// </summary>
         private async void ExecuteToggleEnableFingerprintAuthSettingCommand(bool? parameter)
         {
-            m_enableFingerprintAuthToggleCounter++;
-
-            if (m_enableFingerprintAuthToggleCounter < EnableFingerprintAuthSettingViewBindings)
-                return;
-
-            m_enableFingerprintAuthToggleCounter = 0;
-
-            if (m_resetEnableFingerprintAuthToogleAfterFailure)
-            {
-                m_resetEnableFingerprintAuthToogleAfterFailure = false;
-                return;
-            }
-
             if (parameter != null)
             {
                 IsBusy = true;
@@ -571,11 +513,8 @@ namespace MelvaDex.VelvaRex.ViewModels
                         {
                             Analytics.TrackEvent(EnableFingerprintAuthSwitchToggled, new Dictionary<string, string> { { "Status", "Disabled" }, { "LoginId", Settings.LoginId.ToString() } });
 
-                            // If the user cancels, the switch is reverted and the next count is
-                            // skipped. The early return clears IsBusy itself, because it skips the
-                            // line at the end.
-                            m_resetEnableFingerprintAuthToogleAfterFailure = true;
-
+                            // If the user cancels, the switch is reverted. The early return
+                            // clears IsBusy itself, because it skips the line at the end.
                             IsEnableFingerprintAuthSettingOn = false;
 
                             IsBusy = false;
@@ -588,8 +527,6 @@ namespace MelvaDex.VelvaRex.ViewModels
                         Analytics.TrackEvent(EnableFingerprintAuthSwitchToggled, new Dictionary<string, string> { { "Status", "Disabled - Fingerprint authentication can not be enabled on this device" }, { "LoginId", Settings.LoginId.ToString() } });
 
                         await m_dialogService.DisplayAlertAsync(AppResources.ToggleSettingStatusTitleAlert, AppResources.EnableFingerprintAuthSettingErrorStatusMessageAlert, AppResources.CancelBtnAlert);
-
-                        m_resetEnableFingerprintAuthToogleAfterFailure = true;
 
                         IsEnableFingerprintAuthSettingOn = false;
                     }
