@@ -158,6 +158,9 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
 			containerRegistry.RegisterForNavigation<SettingsPage>();
 			containerRegistry.RegisterForNavigation<MyAccountPage>();
+			containerRegistry.RegisterForNavigation<NotificationsPage>();
+			containerRegistry.RegisterForNavigation<FingerprintAuthPage>();
+			containerRegistry.RegisterForNavigation<FaqsPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();

@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using MelvaDex.CommonCode.EventData;
 using MelvaDex.VelvaRex.ViewModels;
 using Xamarin.Forms;
@@ -6,35 +5,7 @@ using Xamarin.Forms.Xaml;
 
 namespace MelvaDex.VelvaRex.Views {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\FaqsPage.xaml")]
     public partial class FaqsPage : BasePage {
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private MelvaDex.CommonCode.CustomControls.Expander xFaqOneExpander;
-        
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private MelvaDex.CommonCode.CustomControls.Expander xFaqTwoExpander;
-        
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private MelvaDex.CommonCode.CustomControls.Expander xFaqThreeExpander;
-        
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private MelvaDex.CommonCode.CustomControls.Expander xFaqFourExpander;
-        
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private MelvaDex.CommonCode.CustomControls.Expander xFaqFiveExpander;
-        
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private MelvaDex.CommonCode.CustomControls.Expander xFaqSixExpander;
-        
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private MelvaDex.CommonCode.CustomControls.Expander xFaqSevenExpander;
-        
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private MelvaDex.CommonCode.CustomControls.Expander xFaqEightExpander;
-        
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private MelvaDex.CommonCode.CustomControls.Expander xFaqNineExpander;
-        
         public bool m_pageInitialised;
         
         public FaqsPage() {
