@@ -187,6 +187,11 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<AddBookingPage>();
 			containerRegistry.RegisterForNavigation<DiallerContactPage>();
 			containerRegistry.RegisterForNavigation<HelpPage>();
+			containerRegistry.RegisterForNavigation<SettingsPage>();
+			containerRegistry.RegisterForNavigation<MyAccountPage>();
+			containerRegistry.RegisterForNavigation<NotificationsPage>();
+			containerRegistry.RegisterForNavigation<FingerprintAuthPage>();
+			containerRegistry.RegisterForNavigation<FaqsPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();
