@@ -156,6 +156,9 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NavigationPage>();
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+			containerRegistry.RegisterForNavigation<ChangeUsernamePage>();
+			containerRegistry.RegisterForNavigation<ChangePasswordPage>();
+			containerRegistry.RegisterForNavigation<LinkedAccountsPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();

@@ -1,3 +1,4 @@
+using MelvaDex.VelvaRex.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -13,6 +14,15 @@ namespace MelvaDex.VelvaRex.Views
             xShowCurrentPasswordEntry.Placeholder = string.Empty;
             xShowNewPasswordEntry.Placeholder = string.Empty;
             xShowConfirmNewPasswordEntry.Placeholder = string.Empty;
+        }
+
+        /// <summary>
+        /// The view model leaves the confirmation to the view: valid while both new-password entries match.
+        /// </summary>
+        private void OnNewPasswordTextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (this.BindingContext is ChangePasswordPageViewModel viewModel)
+                viewModel.IsNewPasswordConfirmationValid = xShowNewPasswordEntry.Text == xShowConfirmNewPasswordEntry.Text;
         }
     }
 }

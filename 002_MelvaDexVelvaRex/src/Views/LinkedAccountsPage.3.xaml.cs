@@ -1,10 +1,8 @@
 using System;
 using System.Reactive.Linq;
 using MelvaDex.CommonCode;
-using MelvaDex.VelvaRex.Helpers;
 using MelvaDex.VelvaRex.MarkupExtensions;
 using MelvaDex.VelvaRex.ViewModels;
-using MelvaDex.VelvaRex.Views.Popups;
 using Prism.Navigation;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -12,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelvaDex.VelvaRex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LinkedAccountsPage : BasePage
     {
         private DataTemplate CreateLinkedAccountTemplate()
@@ -133,13 +130,6 @@ namespace MelvaDex.VelvaRex.Views
                 stackLayout.Children.Add(separator);
                 return stackLayout;
             });
-        }
-
-        private static string Translate(string key)
-        {
-            // Resolves the key through the markup extension outside XAML, so code-built text uses
-            // the same translations as the page markup.
-            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         /// <summary>

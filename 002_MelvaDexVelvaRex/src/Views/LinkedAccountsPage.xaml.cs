@@ -12,6 +12,8 @@ namespace MelvaDex.VelvaRex.Views
 		public LinkedAccountsPage ()
 		{
 			InitializeComponent ();
+			BindableLayout.SetItemTemplate (xMyLinkedAccountsStackLayout, new DataTemplate (LoadLinkedAccountItem));
+			BindableLayout.SetItemTemplate (xAccountsLinkedToMeStackLayout, CreateLinkedAccountTemplate ());
 		}
 
 		/// <summary>
