@@ -156,6 +156,11 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NavigationPage>();
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+			containerRegistry.RegisterForNavigation<SettingsPage>();
+			containerRegistry.RegisterForNavigation<MyAccountPage>();
+			containerRegistry.RegisterForNavigation<NotificationsPage>();
+			containerRegistry.RegisterForNavigation<FingerprintAuthPage>();
+			containerRegistry.RegisterForNavigation<FaqsPage>();
 			containerRegistry.RegisterForNavigation<ChangeUsernamePage>();
 			containerRegistry.RegisterForNavigation<ChangePasswordPage>();
 			containerRegistry.RegisterForNavigation<LinkedAccountsPage>();
