@@ -192,6 +192,9 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NotificationsPage>();
 			containerRegistry.RegisterForNavigation<FingerprintAuthPage>();
 			containerRegistry.RegisterForNavigation<FaqsPage>();
+			containerRegistry.RegisterForNavigation<ChangeUsernamePage>();
+			containerRegistry.RegisterForNavigation<ChangePasswordPage>();
+			containerRegistry.RegisterForNavigation<LinkedAccountsPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();
