@@ -9,6 +9,7 @@ namespace MelvaDex.VelvaRex
 	using MelvaDex.VelvaRex.Resources;
 	using MelvaDex.VelvaRex.Services;
 	using MelvaDex.VelvaRex.Views;
+	using MelvaDex.VelvaRex.Views.MyBookingDetails;
 	using Microsoft.AppCenter;
 	using Microsoft.AppCenter.Analytics;
 	using Microsoft.AppCenter.Crashes;
@@ -156,6 +157,11 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NavigationPage>();
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+			containerRegistry.RegisterForNavigation<MyWeatherForecastPage>();
+			containerRegistry.RegisterForNavigation<CurrencyRatesPage>();
+			containerRegistry.RegisterForNavigation<MyNotesPage>();
+			containerRegistry.RegisterForNavigation<ThingsToDoPage>();
+			containerRegistry.RegisterForNavigation<ShareBookingPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();

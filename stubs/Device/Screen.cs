@@ -80,8 +80,11 @@ namespace MelvaDex.Device
 		{
 			var candidates = this.Targets.Where(t => (t.Tap == null) == inputs).ToList();
 			var number = key.TrimStart('#');
-			var found = candidates.FirstOrDefault(t => number.All(char.IsDigit) && t.Index.ToString() == number)
-				?? candidates.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) || t.Names.Contains(key, StringComparer.OrdinalIgnoreCase));
+			bool Named(Target t) => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) || t.Names.Contains(key, StringComparer.OrdinalIgnoreCase);
+			// A bare number is a control's text first (a keypad's "2"), else its index; "#n" is always the index.
+			var found = (key.StartsWith("#") ? null : candidates.FirstOrDefault(Named))
+				?? candidates.FirstOrDefault(t => number.All(char.IsDigit) && t.Index.ToString() == number)
+				?? candidates.FirstOrDefault(Named);
 			if (found != null)
 				return found;
 			var parts = candidates.Where(t => t.Text?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0).ToList();

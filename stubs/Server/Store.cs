@@ -51,7 +51,7 @@ public record Device(long LoginId, string Os, string AppVersion, string DeviceTy
 public class Store
 {
 	public const int TokenLifetimeSeconds = 3600;
-	static readonly string[] ServerOnlyKeys = { "passengers", "weather", "itinerary", "cancelled" };
+	static readonly string[] ServerOnlyKeys = { "passengers", "weather", "itinerary", "cancelled", "localCurrencies" };
 
 	readonly JsonObject m_seed;
 
@@ -272,12 +272,14 @@ public class Store
 		}
 
 		var generated = (string)booking["itinerary"]["GeneratedDate"];
-		var currency = (string)booking["currency"];
 		json["lastSaved"] ??= generated;
 		json["lastStatusChanged"] ??= generated;
 		json["contactDetails"] ??= this.m_seed["contact"]?.DeepClone();
+		// The pound (rate 1.0) first, then the currencies the seed names for the booking's destination.
+		var codes = (booking["localCurrencies"]?.AsArray().Select(c => (string)c) ?? Enumerable.Empty<string>()).Prepend("GBP").ToList();
 		json["currencies"] = new JsonArray(this.m_seed["rates"].AsArray()
-			.OrderBy(r => !Same((string)r["currencyCode"], currency))
+			.Where(r => codes.Any(c => Same(c, (string)r["currencyCode"])))
+			.OrderBy(r => codes.FindIndex(c => Same(c, (string)r["currencyCode"])))
 			.Select(r => (JsonNode)new JsonObject
 			{
 				["name"] = (string)r["name"], ["rate"] = (double)r["rate"],

@@ -17,6 +17,7 @@ using Microsoft.AppCenter.Analytics;
 using MelvaDex.VelvaRex.DataServices;
 using MelvaDex.VelvaRex.Resources;
 using MelvaDex.VelvaRex.Views;
+using MelvaDex.VelvaRex.Views.MyBookingDetails;
 using MelvaDex.CommonCode.Exceptions;
 
 namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
@@ -349,7 +350,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                     { "productId", MyHotelStartViewModel.MyDisplayRoom.ProductId }
                 };
 
-                await m_navigationService.NavigateAsync("MyWeatherForecastPage", navigationParameters, false);
+                await m_navigationService.NavigateAsync(nameof(MyWeatherForecastPage), navigationParameters, false);
             }
         }
 
@@ -374,7 +375,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                     { "booking", m_myBooking }
                 };
 
-                await m_navigationService.NavigateAsync("CurrencyRatesPage", navigationParameters, false);
+                await m_navigationService.NavigateAsync(nameof(CurrencyRatesPage), navigationParameters, false);
             }
         }
 
