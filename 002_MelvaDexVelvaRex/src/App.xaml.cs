@@ -8,6 +8,7 @@ namespace MelvaDex.VelvaRex
 	using MelvaDex.VelvaRex.Dialogs;
 	using MelvaDex.VelvaRex.Resources;
 	using MelvaDex.VelvaRex.Services;
+	using MelvaDex.VelvaRex.ViewModels;
 	using MelvaDex.VelvaRex.Views;
 	using MelvaDex.VelvaRex.Views.MyBookingDetails;
 	using Microsoft.AppCenter;
@@ -157,6 +158,7 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<NavigationPage>();
 			containerRegistry.RegisterForNavigation<LaunchPage>();
 			containerRegistry.RegisterForNavigation<MyBookingsHomePage>();
+			containerRegistry.RegisterForNavigation<MyFullItineraryDetailsPage, MyFullItineraryDetailsPageViewModel>();
 			containerRegistry.RegisterForNavigation<MyWeatherForecastPage>();
 			containerRegistry.RegisterForNavigation<CurrencyRatesPage>();
 			containerRegistry.RegisterForNavigation<MyNotesPage>();
