@@ -171,6 +171,15 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<MyNotesPage>();
 			containerRegistry.RegisterForNavigation<ThingsToDoPage>();
 			containerRegistry.RegisterForNavigation<ShareBookingPage>();
+			containerRegistry.RegisterForNavigation<TravelAdvicePage>();
+			containerRegistry.RegisterForNavigation<PriceSummaryPage>();
+			containerRegistry.RegisterForNavigation<HotelVoucherPage>();
+			containerRegistry.RegisterForNavigation<TourVoucherPage>();
+			containerRegistry.RegisterForNavigation<CarHireVoucherPage>();
+			containerRegistry.RegisterForNavigation<ExcursionVoucherPage>();
+			containerRegistry.RegisterForNavigation<TransferVoucherPage>();
+			containerRegistry.RegisterForNavigation<GreenFeeVoucherPage, GreenFeeVoucherPageViewModel>();
+			containerRegistry.RegisterForNavigation<EmailVouchersPage>();
 
 			// Dialogs
 			containerRegistry.RegisterDialog<GetUserDetailsDialog>();
