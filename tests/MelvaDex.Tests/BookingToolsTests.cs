@@ -79,13 +79,22 @@ public class BookingToolsTests
     }
 
     [Fact]
-    public void ThingsToDo_FromHomeOpensTheBookingsThingsToDoWebPage()
+    public void ThingsToDo_FromHomeOpensTheWebPage_FromTravelAdviceListsTheServersOffersWithCallToBook()
     {
         using var app = LoggedIn();
 
         app.Do("tap Things to do");
         Assert.Contains("browser: https://www.flight-agency.example/flights/thailand/bangkok/thingstodo/", app.Phone.Actions);
         Assert.Contains("bcurr=GBP", app.Phone.Actions);
+
+        var offers = app.Do("tap View", "tap Documents", "tap Things to do");
+        Assert.Contains("== ThingsToDoPage", offers);
+        Assert.Contains("Floating market", offers);
+        Assert.Contains("45.00", offers);
+
+        app.Do("tap Call to book");
+        Assert.Contains("dial: 020 7000 0000", app.Phone.Actions);
+        Assert.Empty(app.Phone.Crashes);
     }
 
     [Fact]
