@@ -169,6 +169,17 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<UsernameReminderPage>();
 			containerRegistry.RegisterForNavigation<NoBookingsPage>();
 			containerRegistry.RegisterForNavigation<MyFullItineraryDetailsPage, MyFullItineraryDetailsPageViewModel>();
+			containerRegistry.RegisterForNavigation<FlightCheckInPage>();
+			containerRegistry.RegisterForNavigation<HotelDetailsPage>();
+			containerRegistry.RegisterForNavigation<ItineraryNotesPage>();
+			containerRegistry.RegisterForNavigation<CarHireDetailsPage>();
+			containerRegistry.RegisterForNavigation<FullTourItineraryPage>();
+			containerRegistry.RegisterForNavigation<TourDetailsPage>();
+			containerRegistry.RegisterForNavigation<MyWeatherForecastPage>();
+			containerRegistry.RegisterForNavigation<CurrencyRatesPage>();
+			containerRegistry.RegisterForNavigation<MyNotesPage>();
+			containerRegistry.RegisterForNavigation<ThingsToDoPage>();
+			containerRegistry.RegisterForNavigation<ShareBookingPage>();
 			containerRegistry.RegisterForNavigation<TravelAdvicePage>();
 			containerRegistry.RegisterForNavigation<PriceSummaryPage>();
 			containerRegistry.RegisterForNavigation<HotelVoucherPage>();

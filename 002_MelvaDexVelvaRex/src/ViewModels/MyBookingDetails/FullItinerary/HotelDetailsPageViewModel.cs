@@ -17,6 +17,7 @@ using Microsoft.AppCenter.Analytics;
 using MelvaDex.VelvaRex.DataServices;
 using MelvaDex.VelvaRex.Resources;
 using MelvaDex.VelvaRex.Views;
+using MelvaDex.VelvaRex.Views.MyBookingDetails;
 using MelvaDex.VelvaRex.Views.MyBookingDetails.FullItinerary;
 using MelvaDex.CommonCode.Exceptions;
 
@@ -350,7 +351,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                     { "productId", MyHotelStartViewModel.MyDisplayRoom.ProductId }
                 };
 
-                await m_navigationService.NavigateAsync("MyWeatherForecastPage", navigationParameters, false);
+                await m_navigationService.NavigateAsync(nameof(MyWeatherForecastPage), navigationParameters, false);
             }
         }
 
@@ -375,7 +376,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                     { "booking", m_myBooking }
                 };
 
-                await m_navigationService.NavigateAsync("CurrencyRatesPage", navigationParameters, false);
+                await m_navigationService.NavigateAsync(nameof(CurrencyRatesPage), navigationParameters, false);
             }
         }
 
