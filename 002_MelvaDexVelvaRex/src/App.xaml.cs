@@ -189,12 +189,6 @@ namespace MelvaDex.VelvaRex
 			containerRegistry.RegisterForNavigation<TransferVoucherPage>();
 			containerRegistry.RegisterForNavigation<GreenFeeVoucherPage, GreenFeeVoucherPageViewModel>();
 			containerRegistry.RegisterForNavigation<EmailVouchersPage>();
-			containerRegistry.RegisterForNavigation<FlightCheckInPage>();
-			containerRegistry.RegisterForNavigation<HotelDetailsPage>();
-			containerRegistry.RegisterForNavigation<ItineraryNotesPage>();
-			containerRegistry.RegisterForNavigation<CarHireDetailsPage>();
-			containerRegistry.RegisterForNavigation<FullTourItineraryPage>();
-			containerRegistry.RegisterForNavigation<TourDetailsPage>();
 			containerRegistry.RegisterForNavigation<AddBookingPage>();
 			containerRegistry.RegisterForNavigation<DiallerContactPage>();
 			containerRegistry.RegisterForNavigation<HelpPage>();
