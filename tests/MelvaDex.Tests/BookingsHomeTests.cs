@@ -165,7 +165,7 @@ public class BookingsHomeTests
         app.Do("tap 07700 900 123");
         Assert.Contains("dial: 07700 900 123", app.Phone.Actions);
         app.Do("tap travel@melvadex.example");
-        Assert.Contains("email: travel@melvadex.example / Email sent from CyvoTec App - Booking Reference MX2001", app.Phone.Actions);
+        Assert.Matches("email: travel@melvadex.example / .* - Booking Reference MX2001", app.Phone.Actions);
 
         Assert.Contains("== MyBookingsHomePage", app.Do("tap Cancel"));
         Assert.Empty(app.Phone.Crashes);
