@@ -96,7 +96,8 @@ namespace MelvaDex.Device
 		private Target Add(string line, string text, Element element, Action tap, string alias = null)
 		{
 			var names = new[] { this.m_names.GetValueOrDefault(element), element.AutomationId, alias }.Where(n => !string.IsNullOrEmpty(n)).ToArray();
-			var target = new Target { Index = this.Targets.Count + 1, Text = text, Names = names, Element = element, Tap = tap };
+			// A label broken over lines ("View\nitinerary") is matched as one line of text.
+			var target = new Target { Index = this.Targets.Count + 1, Text = text == null ? null : string.Join(" ", text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)), Names = names, Element = element, Tap = tap };
 			this.Targets.Add(target);
 			this.m_lines.Add($"#{target.Index} {line}");
 			return target;
