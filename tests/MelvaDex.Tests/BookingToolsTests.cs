@@ -98,6 +98,29 @@ public class BookingToolsTests
     }
 
     [Fact]
+    public void MyNotes_FromTravelAdviceSavesTheBookingsNotes()
+    {
+        using var app = LoggedIn();
+
+        var notes = app.Do("tap View", "tap Documents", "tap My notes");
+        Assert.Contains("== MyNotesPage", notes);
+
+        app.Do("type xMyNotesEditor Book the boat", "tap Save");
+        Assert.Equal("Book the boat", app.Store.Notes[(1001, 7001002)].Content);
+    }
+
+    [Fact]
+    public void Currency_FromAHotelOpensTheConverterAtTheBookingsRate()
+    {
+        using var app = Guest("MX1001", "Alex", "Morgan");
+
+        var rates = app.Do("tap View", "tap #12", "tap Currency");
+        Assert.Contains("== CurrencyRatesPage", rates);
+        Assert.Contains("Euro\n1.17\n", rates.Replace("\r", ""));
+        Assert.Contains("== HotelDetailsPage", app.Do("back"));
+    }
+
+    [Fact]
     public void ShareBooking_SendsToTwoAddressesWithThePaymentSummary_RejectsAnInvalidAddress()
     {
         using var app = LoggedIn();

@@ -70,6 +70,17 @@ public class SettingsTests
     }
 
     [Fact]
+    public void Help_OpensFromSettings_WithTheAppVersion()
+    {
+        using var app = new AppSession();
+        AddHandAddedBooking(app);
+
+        var help = app.Do("tap Settings", "tap Help");
+        Assert.Contains("== HelpPage", help);
+        Assert.Contains($"Version {typeof(MelvaDex.VelvaRex.App).Assembly.GetName().Version.ToString(3)}", help);
+    }
+
+    [Fact]
     public void Push_InTheForegroundIsAnAlert_InTheBackgroundANotification()
     {
         using var app = new AppSession();

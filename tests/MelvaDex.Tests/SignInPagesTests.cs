@@ -145,4 +145,28 @@ public class SignInPagesTests
         Assert.Contains("You have no live bookings.", screen);
         Assert.DoesNotContain("View booking", screen);
     }
+
+    [Fact]
+    public void NoBookingsPage_AddABooking_AddsItToTheAccountAndOpensHome()
+    {
+        using var app = Start();
+        LogIn(app, "chris.lee@example.com", "Bonjour2027");
+
+        var screen = app.Do("tap Add a", "type xRefEntry MX4001", "type xFirstNameEntry Robin", "type xLastNameEntry Fox", "tap Submit");
+
+        Assert.Contains("== MyBookingsHomePage", screen);
+        Assert.Contains("MX4001", screen);
+        Assert.Contains(7004001L, app.Store.AccountByUsername("chris.lee@example.com").Added);
+        Assert.Empty(app.Phone.Crashes);
+    }
+
+    [Fact]
+    public void NoBookingsPage_Settings_OpensSettingsPage()
+    {
+        using var app = Start();
+        LogIn(app, "alex.morgan@example.com", "Sunshine2027");
+
+        Assert.Contains("== SettingsPage", app.Do("tap Settings"));
+        Assert.Contains("== NoBookingsPage", app.Do("back"));
+    }
 }
