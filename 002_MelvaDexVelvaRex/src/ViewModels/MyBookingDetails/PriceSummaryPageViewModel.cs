@@ -3,6 +3,7 @@ using MelvaDex.CommonCode.Models.MyBookingDetails;
 using MelvaDex.VelvaRex.DataServices;
 using MelvaDex.VelvaRex.Resources;
 using MelvaDex.VelvaRex.Services;
+using MelvaDex.VelvaRex.Views.MyBookingDetails;
 using Prism.Common;
 using Prism.Navigation;
 using Prism.Services;
