@@ -30,6 +30,7 @@ namespace MelvaDex.Device
 		private Page m_shown;
 		private bool m_asleep;
 		private TextWriter m_console;
+		private string[] m_args;
 
 		#endregion
 
@@ -52,6 +53,7 @@ namespace MelvaDex.Device
 		public string Start(string[] args)
 		{
 			WatchHttp();
+			this.m_args = args;
 			this.m_console = Console.Out;
 			Console.SetOut(TextWriter.Synchronized(new ActionWriter(this.m_console, this.m_actions)));
 			this.m_loop = new UiLoop();
@@ -78,6 +80,12 @@ namespace MelvaDex.Device
 		{
 			var words = (command ?? string.Empty).Trim().Split(' ', 2);
 			var rest = words.Length > 1 ? words[1].Trim() : string.Empty;
+			if (words[0].ToLowerInvariant() == "restart")
+			{
+				// The app is closed as quit closes it and opened again; the backend keeps running.
+				this.Stop();
+				return this.Start(this.m_args);
+			}
 			string message = null;
 			try
 			{
@@ -159,7 +167,7 @@ namespace MelvaDex.Device
 					Task.Run(() => this.Push(title, body));
 					return null;
 				default:
-					return "commands: tap TEXT|#N, type NAME TEXT, toggle NAME, answer TEXT, back, sleep, resume, network off|on, push TITLE / BODY, quit";
+					return "commands: tap TEXT|#N, type NAME TEXT, toggle NAME, answer TEXT, back, sleep, resume, network off|on, push TITLE / BODY, restart, quit";
 			}
 		}
 

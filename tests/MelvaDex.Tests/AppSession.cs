@@ -32,7 +32,7 @@ public sealed class AppSession : IDisposable
 
     public Store Store { get; }
 
-    public Phone Phone { get; private set; } = new Phone();
+    public Phone Phone { get; } = new Phone();
 
     /// <summary>What the console printed after the last step.</summary>
     public string Screen { get; private set; }
@@ -46,12 +46,7 @@ public sealed class AppSession : IDisposable
     }
 
     /// <summary>Quits the app and starts it again on the same app-data folder.</summary>
-    public string Restart()
-    {
-        this.Phone.Stop();
-        this.Phone = new Phone();
-        return this.Screen = this.Phone.Start(this.m_args);
-    }
+    public string Restart() => this.Do("restart");
 
     public void Dispose()
     {
