@@ -123,14 +123,13 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails {
         public string TypeDescription { get => AppResources.ExcursionTypeLabel + Type; }
 
         /// <summary>
-        /// Each "&lt;br /&gt;" becomes a {0} placeholder that is then filled with a newline. Any
-        /// literal brace in the notes makes string.Format throw a FormatException. Blank notes give
+        /// Each "&lt;br /&gt;" becomes a newline. Blank notes give
         /// null.
         /// </summary>
         [JsonIgnore]
         /// <summary>
         /// Represents the formatted itinerary notes with the <br /> removed.
         /// </summary>
-        public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(ItineraryNotes) == false ? string.Format(ItineraryNotes.Replace("<br />", "{0}"), Environment.NewLine) : null;
+        public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(ItineraryNotes) == false ? ItineraryNotes.Replace("<br />", Environment.NewLine) : null;
     }
 }
