@@ -155,13 +155,13 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails {
         }
 
         /// <summary>
-        /// Same newline substitution as Excursion; a brace in the notes makes string.Format throw.
+        /// Same newline substitution as Excursion.
         /// </summary>
         [JsonIgnore]
         /// <summary>
         /// Represents the itinerary notes with the HTML elements removed.
         /// </summary>
-        public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(ItineraryNotes) == false ? string.Format(ItineraryNotes.Replace("<br />", "{0}"), System.Environment.NewLine) : null;
+        public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(ItineraryNotes) == false ? ItineraryNotes.Replace("<br />", System.Environment.NewLine) : null;
 
         /// <summary>
         /// Has no JSON mapping, so it stays null unless other code sets it.
