@@ -97,7 +97,7 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails {
         /// <summary>
         /// Represents the itinerary notes with the HTML elements removed.
         /// </summary>
-        public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(ItineraryNotes) == false ? string.Format(ItineraryNotes.Replace("<br />", "{0}"), System.Environment.NewLine) : null;
+        public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(ItineraryNotes) == false ? ItineraryNotes.Replace("<br />", System.Environment.NewLine) : null;
 
         /// <summary>
         /// "00:00" is treated as a time that has not been set yet, so it shows as requested instead
