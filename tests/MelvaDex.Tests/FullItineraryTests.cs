@@ -132,6 +132,19 @@ public class FullItineraryTests
     }
 
     [Fact]
+    public void ItineraryNotes_WithBraces_ShowAsWritten()
+    {
+        using var app = new AppSession();
+        var room = app.Store.Bookings.Single(b => (string)b["shortRef"] == "MX1001")["itinerary"]!["Itinerary"]!["Day"]![0]!["HotelStart"]!["Room"]![1]!;
+        room["ItineraryNotes"] = "Cot needed {Ella}.<br />Late arrival.";
+        OpenSkippedItinerary(app, "MX1001", "Alex", "Morgan");
+
+        var notes = app.Do("tap #12", "tap Itinerary notes");
+        Assert.Contains("Cot needed {Ella}.", notes);
+        Assert.Contains("Late arrival.", notes);
+    }
+
+    [Fact]
     public void CarHireDetails_ShowsTheCar_AndItsNotes()
     {
         using var app = new AppSession();

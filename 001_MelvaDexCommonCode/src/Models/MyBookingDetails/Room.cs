@@ -99,12 +99,12 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails
 		public string OptionalVoucherNotes => string.IsNullOrWhiteSpace(VoucherNotes) ? AppResources.NoneLabel : VoucherNotes;
 
 		/// <summary>
-		/// Each "&lt;br /&gt;" becomes a {0} placeholder that is then filled with
-		/// Environment.NewLine. Any literal "{" or "}" already in the notes makes string.Format
-		/// throw FormatException.
+		/// Each "&lt;br /&gt;" is replaced with
+		/// Environment.NewLine. Any literal "{" or "}" already in the notes is kept
+		/// as it is.
 		/// </summary>
 		[JsonIgnore]
-		public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(ItineraryNotes) ? null : string.Format(ItineraryNotes.Replace("<br />", "{0}"), Environment.NewLine);
+		public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(ItineraryNotes) ? null : ItineraryNotes.Replace("<br />", Environment.NewLine);
 
 		/// <summary>
 		/// Only exactly 1 takes the singular label. 0 and 2 both take the plural, e.g. "2 " plus
