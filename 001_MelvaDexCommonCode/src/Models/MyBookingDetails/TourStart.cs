@@ -142,7 +142,7 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails
                 if (string.IsNullOrWhiteSpace(ItineraryNotes))
                     return null;
                 else
-                    return string.Format(ItineraryNotes.Replace("<br />", "{0}"), Environment.NewLine);
+                    return ItineraryNotes.Replace("<br />", Environment.NewLine);
             }
         }
     }
