@@ -45,10 +45,9 @@ namespace MelvaDex.CommonCode.Services
 
                 Ticked?.Invoke(this, new TimerEventArgs { TimeRemaining = m_timeRemaining });
 
-                // Duration() is never negative, so only an exact zero ends the countdown; a start
-                // value that is not a whole number of seconds, such as 2.5 s, goes 1.5, 0.5, -0.5
-                // and keeps ticking.
-                if (m_timeRemaining.Duration() == TimeSpan.Zero || m_timeRemaining.Duration() < TimeSpan.Zero)
+                // The countdown ends once no time is left; a start value that is not a whole
+                // number of seconds, such as 2.5 s, goes 1.5, 0.5, -0.5 and completes there.
+                if (m_timeRemaining <= TimeSpan.Zero)
                 {
                     m_stopped = true;
                 }
