@@ -159,10 +159,10 @@ namespace MelvaDex.CommonCode.Services
 
         private void OnNotificationTapped(NotificationActionEventArgs e)
         {
-            // Subscribers receive the notification title as the event data, not ReturningData.
+            // Subscribers receive the notification ReturningData as the event data.
             LocalNotificationTapped?.Invoke(this, new LocalNotificationTappedEventArgs
             {
-                Data = e.Request.Title
+                Data = e.Request.ReturningData
             });
         }
 
@@ -173,8 +173,8 @@ namespace MelvaDex.CommonCode.Services
             {
                 // load all pending notifications from local db
                 var localDataList = await BlobCache.UserAccount.GetObject<IList<NotificationRequest>>("pendingNotifications");
-                // When no list has been stored yet, GetObject throws KeyNotFoundException, so
-                // nothing is cached and the request is not added.
+                // When no list has been stored yet, GetObject throws KeyNotFoundException and a
+                // new list holding the request is stored in the catch below.
                 if (localDataList != null)
                 {
                     // Check if we already have a pending notification set for a provided schedule
@@ -195,7 +195,8 @@ namespace MelvaDex.CommonCode.Services
             }
             catch (KeyNotFoundException keyNotFoundExc)
             {
-                // fail silently. there is no local data to process
+                // no list is stored yet, so start one with this request
+                await BlobCache.UserAccount.InsertObject<IList<NotificationRequest>>("pendingNotifications", new List<NotificationRequest> { request });
             }
             catch (Exception exc)
             {
