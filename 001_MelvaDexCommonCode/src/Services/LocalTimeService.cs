@@ -16,6 +16,7 @@ namespace MelvaDex.CommonCode.Services
         private TimeSpan m_minute = new TimeSpan(hours: 0, minutes: 1, seconds: 0);
         private readonly TimeSpan m_interval;
         private bool m_stopping;
+        private bool m_timerRunning;
 
         public LocalTimeService()
         {
@@ -38,6 +39,7 @@ namespace MelvaDex.CommonCode.Services
             }
 
             this.m_stopTimer = false;
+            this.m_timerRunning = true;
 
             Device.StartTimer(m_interval, () =>
             {
@@ -45,6 +47,7 @@ namespace MelvaDex.CommonCode.Services
                 {
                     // Reset so a later Start creates a fresh timer.
                     m_stopping = false;
+                    m_timerRunning = false;
                     Aborted?.Invoke(this, EventArgs.Empty);
                     return false;
                 }
@@ -56,6 +59,7 @@ namespace MelvaDex.CommonCode.Services
                 if (m_stopTimer)
                 {
                     m_stopping = false;
+                    m_timerRunning = false;
                     Completed?.Invoke(this, EventArgs.Empty);
                 }
 
@@ -67,7 +71,7 @@ namespace MelvaDex.CommonCode.Services
         {
             // Takes effect at the next one-minute tick, which raises Aborted and ends the timer.
             m_stopTimer = true;
-            m_stopping = true;
+            m_stopping = m_timerRunning;
         }
     }
 }
