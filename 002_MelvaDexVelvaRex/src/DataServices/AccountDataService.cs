@@ -1966,6 +1966,10 @@ namespace MelvaDex.VelvaRex.DataServices
                     return false;
                 }
             }
+            catch (ServiceAuthenticationException sae)
+            {
+                throw sae;
+            }
             catch (Exception ex)
             {
                 await HandleHttpRequestExceptionAsync(ex);
@@ -2045,6 +2049,10 @@ namespace MelvaDex.VelvaRex.DataServices
                     return false;
                 }
             }
+            catch (ServiceAuthenticationException sae)
+            {
+                throw sae;
+            }
             catch (Exception ex)
             {
                 await HandleHttpRequestExceptionAsync(ex);
@@ -2122,6 +2130,10 @@ namespace MelvaDex.VelvaRex.DataServices
                         errorMessage, AppResources.CancelBtnAlert);
                     return false;
                 }
+            }
+            catch (ServiceAuthenticationException sae)
+            {
+                throw sae;
             }
             catch (Exception ex)
             {
