@@ -1047,6 +1047,8 @@ namespace MelvaDex.VelvaRex.DataServices
                         }
                         else
                         {
+                            booking.IsBookingSuspended = cacheBooking.IsBookingSuspended;
+                            booking.IsOutOfSync = cacheBooking.IsOutOfSync;
                             booking.BookingDetails = cacheBooking.BookingDetails;
                         }
 
@@ -1574,7 +1576,7 @@ namespace MelvaDex.VelvaRex.DataServices
                 if (m_itineraryProductsExtractorService.IsAnyFlightProductsAboutToDepart(booking))
                 {
                     DateTime utcDate = DateTime.MinValue;
-                    bookingDetails = await GetBookingDetailsAsync(booking.Id.ToString(), utcDate.ToString(), true, cts);
+                    bookingDetails = await GetBookingDetailsAsync(booking.Id.ToString(), utcDate.ToString("r", System.Globalization.CultureInfo.InvariantCulture), true, cts);
                 }
                 else
                 {
@@ -1591,7 +1593,7 @@ namespace MelvaDex.VelvaRex.DataServices
                     if (m_itineraryProductsExtractorService.IsAnyFlightProductsAboutToDepart(booking))
                     {
                         DateTime utcDate = DateTime.MinValue;
-                        bookingDetails = await GetBookingDetailsAsync(booking.Id.ToString(), utcDate.ToString(), true, cts);
+                        bookingDetails = await GetBookingDetailsAsync(booking.Id.ToString(), utcDate.ToString("r", System.Globalization.CultureInfo.InvariantCulture), true, cts);
                     }
                     else
                     {
@@ -1689,12 +1691,12 @@ namespace MelvaDex.VelvaRex.DataServices
                     {
                         var segmentValue = flightValue.Segment.Type;
                         var departureDate = segmentValue.DepartureDateObj;
-                        var today = segmentValue.DepartureDateObj;
+                        var today = DateTime.Now;
 
                         if (departureDate.DayOfYear == today.DayOfYear)
                         {
                             //In 5 hours
-                            if (segmentValue.DepartureDateObj - DateTime.Now == TimeSpan.FromHours(5))
+                            if (segmentValue.DepartureDateObj - DateTime.Now <= TimeSpan.FromHours(5))
                             {
                                 await GetFlightStatusAsync(segmentValue);
                             }
@@ -1705,12 +1707,12 @@ namespace MelvaDex.VelvaRex.DataServices
                         foreach (Segment segmentValue in flightValue.Segment.TypeArray)
                         {
                             var departureDate = segmentValue.DepartureDateObj;
-                            var today = segmentValue.DepartureDateObj;
+                            var today = DateTime.Now;
 
                             if (departureDate.DayOfYear == today.DayOfYear)
                             {
                                 //In 5 hours
-                                if (segmentValue.DepartureDateObj - DateTime.Now == TimeSpan.FromHours(5))
+                                if (segmentValue.DepartureDateObj - DateTime.Now <= TimeSpan.FromHours(5))
                                 {
                                     await GetFlightStatusAsync(segmentValue);
                                 }
@@ -1726,12 +1728,12 @@ namespace MelvaDex.VelvaRex.DataServices
                         {
                             var segmentValue = flight.Segment.Type;
                             var departureDate = segmentValue.DepartureDateObj;
-                            var today = segmentValue.DepartureDateObj;
+                            var today = DateTime.Now;
 
                             if (departureDate.DayOfYear == today.DayOfYear)
                             {
                                 //In 5 hours
-                                if (segmentValue.DepartureDateObj - DateTime.Now == TimeSpan.FromHours(5))
+                                if (segmentValue.DepartureDateObj - DateTime.Now <= TimeSpan.FromHours(5))
                                 {
                                     await GetFlightStatusAsync(segmentValue);
                                 }
@@ -1742,12 +1744,12 @@ namespace MelvaDex.VelvaRex.DataServices
                             foreach (Segment segmentValue in flight.Segment.TypeArray)
                             {
                                 var departureDate = segmentValue.DepartureDateObj;
-                                var today = segmentValue.DepartureDateObj;
+                                var today = DateTime.Now;
 
                                 if (departureDate.DayOfYear == today.DayOfYear)
                                 {
                                     //In 5 hours
-                                    if (segmentValue.DepartureDateObj - DateTime.Now == TimeSpan.FromHours(5))
+                                    if (segmentValue.DepartureDateObj - DateTime.Now <= TimeSpan.FromHours(5))
                                     {
                                         await GetFlightStatusAsync(segmentValue);
                                     }
