@@ -143,16 +143,23 @@ namespace MelvaDex.VelvaRex.Dialogs
 
                     try
                     {
-                        isAccountDeleted = await m_accountDataService.DeleteAccountAsync(Password);
-                    }
-                    catch (ServiceAuthenticationException)
-                    {
-                        var refreshResult = await m_identityDataService.RefreshTokenAsync();
-
-                        if (refreshResult)
+                        try
                         {
                             isAccountDeleted = await m_accountDataService.DeleteAccountAsync(Password);
                         }
+                        catch (ServiceAuthenticationException)
+                        {
+                            var refreshResult = await m_identityDataService.RefreshTokenAsync();
+
+                            if (refreshResult)
+                            {
+                                isAccountDeleted = await m_accountDataService.DeleteAccountAsync(Password);
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(Tag + ex.Message);
                     }
 
                     // A false result, a failed refresh or an unreachable server leaves the dialog
