@@ -77,8 +77,8 @@ namespace MelvaDex.VelvaRex.Dialogs
         }
 
         /// <summary>
-        /// Async void because it is a command handler; exceptions other than
-        /// ServiceAuthenticationException are not caught here and escape the handler.
+        /// Async void because it is a command handler; apart from the retried account fetch,
+        /// exceptions other than ServiceAuthenticationException are not caught here and escape the handler.
         /// </summary>
         private async void OnVerificationDoneTapped()
         {
@@ -130,13 +130,20 @@ namespace MelvaDex.VelvaRex.Dialogs
                         catch (ServiceAuthenticationException)
                         {
                             // Same single refresh-and-retry as above; an exception from the
-                            // retried call is not caught.
+                            // retried call is handled like a failed refresh.
                             var isAccessTokenRefreshed = await m_identityDataService.RefreshTokenAsync();
                             if (isAccessTokenRefreshed)
                             {
-                                await m_accountDataService.GetAccountAsync();
+                                try
+                                {
+                                    await m_accountDataService.GetAccountAsync();
+                                }
+                                catch (Exception)
+                                {
+                                    isAccessTokenRefreshed = false;
+                                }
                             }
-                            else
+                            if (!isAccessTokenRefreshed)
                             {
                                 // A failed refresh here clears all stored credentials and closes
                                 // with isVerified false, returning early so the device is not
