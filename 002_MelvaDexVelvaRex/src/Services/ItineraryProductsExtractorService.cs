@@ -182,8 +182,8 @@ namespace MelvaDex.VelvaRex.Services
         }
 
         /// <summary>
-        /// Returns true when a flight departs today within five hours. In the array form, the loop
-        /// returns on its first day, so the result comes from the first day in the array.
+        /// Returns true when a flight departs today within five hours. In the array form, every day
+        /// is examined until one has such a flight.
         /// </summary>
         public bool IsAnyFlightProductsAboutToDepart(Booking booking)
         {
@@ -197,8 +197,11 @@ namespace MelvaDex.VelvaRex.Services
                 {
                     foreach (var obj in booking?.BookingDetails?.ItineraryJson?.ItineraryDocument?.Itinerary?.ItineraryDay.ItineraryDayArray)
                     {
-                        // The first iteration always returns, so later days are never examined.
-                        return CheckIfFlightProductsAboutToDepart(obj.Flight);
+                        // The search stops at the first day with a flight about to depart.
+                        if (CheckIfFlightProductsAboutToDepart(obj.Flight))
+                        {
+                            return true;
+                        }
                     }
                 }
             }
