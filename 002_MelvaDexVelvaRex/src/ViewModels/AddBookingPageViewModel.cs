@@ -242,7 +242,13 @@ namespace MelvaDex.VelvaRex.ViewModels
                             var result = await m_identityDataService.RefreshTokenAsync();
                             if (result)
                             {
-                                bookingResult = await m_bookingDataService.AddBookingAsync(ReferenceNumber, FirstName, LastName);
+                                try
+                                {
+                                    bookingResult = await m_bookingDataService.AddBookingAsync(ReferenceNumber, FirstName, LastName);
+                                }
+                                catch (Exception)
+                                {
+                                }
                             }
                             else
                             {
@@ -252,10 +258,13 @@ namespace MelvaDex.VelvaRex.ViewModels
                                 Login();
                             }
                         }
+                        catch (Exception)
+                        {
+                        }
                         
 
-                        // Null here covers two cases: the service returned no booking, or the
-                        // token refresh failed.
+                        // Null here covers three cases: the service returned no booking, the
+                        // token refresh failed, or a call to the service threw.
                         if (bookingResult != null)
                         {
                             if (m_isFromInitialLoginRegisterPage)
