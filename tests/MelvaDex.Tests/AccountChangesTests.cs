@@ -72,6 +72,7 @@ public class AccountChangesTests
 
         Assert.Contains("!! alert: Password requirements", app.Do("type xShowNewPasswordEntry moonlight", "type xShowConfirmNewPasswordEntry moonlight", "tap Save changes"));
         Assert.Contains("!! alert: Passwords do not match", app.Do("answer OK", "type xShowNewPasswordEntry Moonlight2028", "tap Save changes"));
+        Assert.Contains("!! alert: Password requirements", app.Do("answer OK", "type xShowNewPasswordEntry moonlight2028", "type xShowConfirmNewPasswordEntry moonlight2028", "tap Save changes"));
         Assert.Equal("Sunshine2027", app.Store.Account(1001).Password);
     }
 

@@ -127,9 +127,8 @@ namespace MelvaDex.VelvaRex.ViewModels
                     var isPasswordChanged = false;
                     try
                     {
-                        // Only ServiceAuthenticationException is caught; any other exception
-                        // escapes this async void method before IsBusy is reset, leaving both
-                        // commands disabled.
+                        // ServiceAuthenticationException triggers a token refresh and retry; any
+                        // other exception is treated as a failed password change.
                         isPasswordChanged = await m_accountDataService.ChangePasswordAsync(CurrentPassword, NewPassword);
                     }
                     catch (ServiceAuthenticationException)
@@ -142,8 +141,19 @@ namespace MelvaDex.VelvaRex.ViewModels
                             // so we invoke the Api service here for the second time since it previously failed with 
                             // an authentication error.
 
-                            isPasswordChanged = await m_accountDataService.ChangePasswordAsync(CurrentPassword, NewPassword);
+                            try
+                            {
+                                isPasswordChanged = await m_accountDataService.ChangePasswordAsync(CurrentPassword, NewPassword);
+                            }
+                            catch (Exception)
+                            {
+                                isPasswordChanged = false;
+                            }
                         }
+                    }
+                    catch (Exception)
+                    {
+                        isPasswordChanged = false;
                     }
 
                     // False covers a server refusal, a failed token refresh, and a retry that also
@@ -215,10 +225,10 @@ namespace MelvaDex.VelvaRex.ViewModels
             }
 
             // Requires at least 8 non-whitespace characters including a digit, an upper-case and a
-            // lower-case letter, e.g. "Abcdefg1" passes and "Abc 1234" fails. IgnoreCase makes
-            // [A-Z] and [a-z] each match any letter, so "abcdefg1" passes too. The 250 ms timeout
+            // lower-case letter, e.g. "Abcdefg1" passes and "Abc 1234" fails. Matching is
+            // case-sensitive, so "abcdefg1" fails. The 250 ms timeout
             // makes a slow match throw RegexMatchTimeoutException instead of hanging.
-            if (!(Regex.IsMatch(NewPassword, @"^(?=.*\d)(?=.*[A-Z])(?=.*[a-z])([^\s]){8,}$", RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250))))
+            if (!(Regex.IsMatch(NewPassword, @"^(?=.*\d)(?=.*[A-Z])(?=.*[a-z])([^\s]){8,}$", RegexOptions.None, TimeSpan.FromMilliseconds(250))))
             {
                 await m_dialogService.DisplayAlertAsync(AppResources.PasswordRequirmentsTitleAlert, AppResources.PasswordRequirementMessageAlert, AppResources.CancelBtnAlert);
                 return false;
