@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MelvaDex.CommonCode.Exceptions;
@@ -149,22 +150,33 @@ namespace MelvaDex.VelvaRex.ViewModels
                     var isUsernameChanged = false;
                     try
                     {
-                        // Retried once after a successful token refresh; any exception other than
-                        // ServiceAuthenticationException leaves IsBusy set.
+                        // Retried once after a successful token refresh; any other exception is
+                        // treated as a failed change.
                         isUsernameChanged = await m_accountDataService.ChangeUsernameAsync(CurrentUsername, CurrentPassword, ProposedUsername);
                     }
                     catch (ServiceAuthenticationException)
                     {
                         // It's possible the token has expired, so we should use the refresh token (if any) to get a new token and try again
 
-                        if (await m_identityDataService.RefreshTokenAsync())
+                        try
                         {
-                            // Api service request/response must repeat for tokens to be refreshed correctly,
-                            // so we invoke the Api service here for the second time since it previously failed with 
-                            // an authentication error.
+                            if (await m_identityDataService.RefreshTokenAsync())
+                            {
+                                // Api service request/response must repeat for tokens to be refreshed correctly,
+                                // so we invoke the Api service here for the second time since it previously failed with 
+                                // an authentication error.
 
-                            isUsernameChanged = await m_accountDataService.ChangeUsernameAsync(CurrentUsername, CurrentPassword, ProposedUsername);
+                                isUsernameChanged = await m_accountDataService.ChangeUsernameAsync(CurrentUsername, CurrentPassword, ProposedUsername);
+                            }
                         }
+                        catch (Exception)
+                        {
+                            isUsernameChanged = false;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        isUsernameChanged = false;
                     }
 
                     if (isUsernameChanged)
