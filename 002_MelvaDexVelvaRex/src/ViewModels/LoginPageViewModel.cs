@@ -181,11 +181,18 @@ namespace MelvaDex.VelvaRex.ViewModels
                             var isRefreshingToken = await m_identityDataService.RefreshTokenAsync();
                             if (isRefreshingToken)
                             {
-                                await m_accountDataService.GetAccountAsync();
+                                try
+                                {
+                                    await m_accountDataService.GetAccountAsync();
+                                }
+                                catch (ServiceAuthenticationException)
+                                {
+                                    isRefreshingToken = false;
+                                }
                             }
-                            else
+                            if (!isRefreshingToken)
                             {
-                                // Refreshing the token failed, so the stored session is reset
+                                // Refreshing the token or reloading the account failed, so the stored session is reset
                                 // (login id 0, empty tokens, not verified) before leaving. The
                                 // spinner is cleared here because this return skips the IsBusy
                                 // reset at the end of the method.
@@ -276,8 +283,15 @@ namespace MelvaDex.VelvaRex.ViewModels
                                     var isRefreshingToken = await m_identityDataService.RefreshTokenAsync();
                                     if (isRefreshingToken)
                                     {
-                                        isDeviceRegistered = await m_notificationDataService.RegisterDevice(installIdString,
-                                            os, appVersion, deviceType);
+                                        try
+                                        {
+                                            isDeviceRegistered = await m_notificationDataService.RegisterDevice(installIdString,
+                                                os, appVersion, deviceType);
+                                        }
+                                        catch (ServiceAuthenticationException)
+                                        {
+                                            isDeviceRegistered = false;
+                                        }
                                     }
                                 }
                             }
