@@ -252,11 +252,14 @@ namespace MelvaDex.VelvaRex.ViewModels
                                 // react while the old cached value is still stored.
                                 m_eventAggregator.GetEvent<UserToggledHideCancelledBookingsSettingEvent>().Publish();
 
-                                m_myAccountdetails.HideCancelledBookings = true;
+                                if (m_myAccountdetails != null)
+                                {
+                                    m_myAccountdetails.HideCancelledBookings = true;
 
-                                // This writes the same "account" key that
-                                // GetAccountDetailsFromCacheAsync reads when offline.
-                                await Akavache.BlobCache.UserAccount.InsertObject<Account>("account", m_myAccountdetails);
+                                    // This writes the same "account" key that
+                                    // GetAccountDetailsFromCacheAsync reads when offline.
+                                    await Akavache.BlobCache.UserAccount.InsertObject<Account>("account", m_myAccountdetails);
+                                }
                             }
                             else
                             {
@@ -289,9 +292,12 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                                 m_eventAggregator.GetEvent<UserToggledHideCancelledBookingsSettingEvent>().Publish();
 
-                                m_myAccountdetails.HideCancelledBookings = false;
+                                if (m_myAccountdetails != null)
+                                {
+                                    m_myAccountdetails.HideCancelledBookings = false;
 
-                                await Akavache.BlobCache.UserAccount.InsertObject<Account>("account", m_myAccountdetails);
+                                    await Akavache.BlobCache.UserAccount.InsertObject<Account>("account", m_myAccountdetails);
+                                }
                             }
                             else
                             {
@@ -365,8 +371,11 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                                 // Unlike the cancelled-bookings toggle, no event is published
                                 // here, so only the cached account and the switch change.
-                                m_myAccountdetails.SuppressSharedData = true;
-                                await Akavache.BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                if (m_myAccountdetails != null)
+                                {
+                                    m_myAccountdetails.SuppressSharedData = true;
+                                    await Akavache.BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                }
                             }
                             else
                             {
@@ -395,8 +404,11 @@ namespace MelvaDex.VelvaRex.ViewModels
                             {
                                 Analytics.TrackEvent(HidePricingUnlessLoggedInSwitchToggled, new Dictionary<string, string> { { "Status", "Success - Disabled" }, { "LoginId", Settings.LoginId.ToString() } });
 
-                                m_myAccountdetails.SuppressSharedData = false;
-                                await Akavache.BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                if (m_myAccountdetails != null)
+                                {
+                                    m_myAccountdetails.SuppressSharedData = false;
+                                    await Akavache.BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                }
                             }
                             else
                             {
