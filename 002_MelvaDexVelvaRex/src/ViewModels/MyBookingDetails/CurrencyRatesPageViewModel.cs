@@ -202,9 +202,9 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
                     //One being GBP the other being the native currency of the booking
                     IsBusy = true;
 
-                    // Relies on list order: each rate-1.0 currency seen so far becomes From, and
-                    // the first other currency becomes To. If no currency has rate 1.0, From stays
-                    // null and no conversion runs.
+                    // Each rate-1.0 currency seen before the loop stops becomes From, and the first
+                    // other currency becomes To. The loop stops at a non-base currency once From is
+                    // set. If no currency has rate 1.0, From stays null and no conversion runs.
                     foreach (Currency currency in MyCurrencies)
                     {
                         if (Math.Abs(currency.Rate - 1.0) < double.Epsilon)
@@ -213,8 +213,15 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
                         }
                         else
                         {
-                            SelectedToCurrency = currency;
-                            break;
+                            if (SelectedToCurrency == null)
+                            {
+                                SelectedToCurrency = currency;
+                            }
+
+                            if (SelectedFromCurrency != null)
+                            {
+                                break;
+                            }
                         }
                     }
 
@@ -358,8 +365,8 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
 
             //Only display the other currencies in the list that are
             //not the currently To Currency Selected or From Currency Selected
-            IEnumerable<string> otherCurrencies = MyCurrencies.Where(x => x.Name != SelectedToCurrency.Name)
-                .Where(x => x.Name != SelectedFromCurrency.Name)
+            IEnumerable<string> otherCurrencies = MyCurrencies.Where(x => x.Name != SelectedToCurrency?.Name)
+                .Where(x => x.Name != SelectedFromCurrency?.Name)
                 .Select(c => c.Name);
 
             // Cancel returns the cancel text or null, and neither matches a name, so nothing
