@@ -151,9 +151,9 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
 
         private async void ExecuteCarHireWeatherForecastCommand()
         {
-            // Only the booking is checked here. The product id below is still read from
-            // MyCarStart.
-            if (m_myBooking != null)
+            // Both the booking and the car start are checked here. The product id below is read
+            // from MyCarStart.
+            if (m_myBooking != null && MyCarStart != null)
             {
                 Analytics.TrackEvent(CarHireWeatherForecastMenuButtonTapped, new Dictionary<string, string>()
                 {
