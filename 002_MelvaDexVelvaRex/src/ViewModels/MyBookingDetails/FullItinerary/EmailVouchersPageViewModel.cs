@@ -285,7 +285,16 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
 
             if (isDatabaseReachable)
             {
-                var hasSentEmail = await Send();
+                // A send that throws counts as not sent, so the error alert shows and IsBusy is reset.
+                bool hasSentEmail;
+                try
+                {
+                    hasSentEmail = await Send();
+                }
+                catch (Exception)
+                {
+                    hasSentEmail = false;
+                }
                 
                 if (hasSentEmail)
                 {
