@@ -172,7 +172,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
             }
 
             // The booking is optional. Analytics read ShortRef through ?. so they tolerate its
-            // absence, but the weather forecast command dereferences it directly.
+            // absence, and the weather forecast command does nothing without it.
             if (parameters.ContainsKey("booking"))
             {
                 m_myBooking = (Booking)parameters["booking"];
@@ -341,7 +341,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
 
         async void ExecuteHotelWeatherForecastCommand()
         {
-            if (MyHotelStartViewModel?.ItineraryProduct is HotelStart hotelStartProduct)
+            if (MyHotelStartViewModel?.ItineraryProduct is HotelStart hotelStartProduct && m_myBooking != null)
             {
                 Analytics.TrackEvent(HotelWeatherForecastMenuButtonTapped, new Dictionary<string, string> { { HotelNameKey, hotelStartProduct.Name }, { "BookingRef", m_myBooking?.ShortRef }, { "LoginId", Settings.LoginId.ToString() } });
 
