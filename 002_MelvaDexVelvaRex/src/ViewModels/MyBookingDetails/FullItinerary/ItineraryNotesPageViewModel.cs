@@ -161,12 +161,20 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
             // path.
             if (url.StartsWith("http") || url.StartsWith("https"))
             {
-                // If OpenAsync throws, for example on a malformed URI, m_isNavigating stays true
-                // and later taps are ignored.
-                var result = await Browser.OpenAsync(new Uri(url), new BrowserLaunchOptions
+                // If OpenAsync throws, for example on a malformed URI, the external launcher
+                // path is tried instead, and it shows an alert on failure.
+                bool result;
+                try
                 {
-                    LaunchMode = BrowserLaunchMode.SystemPreferred,
-                });
+                    result = await Browser.OpenAsync(new Uri(url), new BrowserLaunchOptions
+                    {
+                        LaunchMode = BrowserLaunchMode.SystemPreferred,
+                    });
+                }
+                catch (Exception)
+                {
+                    result = false;
+                }
 
                 if (!result)
                 {
