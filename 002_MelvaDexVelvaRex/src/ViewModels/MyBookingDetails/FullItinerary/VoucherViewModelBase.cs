@@ -132,9 +132,20 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                 //Check if database is reachable
                 if (await m_statusDataService.IsDatabaseReachableAsync(false))
                 {
+                    // A send that throws counts as not sent.
+                    bool isVoucherSent;
+                    try
+                    {
+                        isVoucherSent = await SendVoucher();
+                    }
+                    catch (Exception)
+                    {
+                        isVoucherSent = false;
+                    }
+
                     // A true result shows the success message and false shows the error message.
                     // Both use the same title.
-                    if (await SendVoucher())
+                    if (isVoucherSent)
                         await m_dialogService.DisplayAlertAsync(AppResources.SendVoucherStatusTitleAlert, AppResources.SendVoucherSuccessStatusMessageAlert, AppResources.CancelBtnAlert);
                     else
                         await m_dialogService.DisplayAlertAsync(AppResources.SendVoucherStatusTitleAlert, AppResources.SendVoucherErrorStatusMessageAlert, AppResources.CancelBtnAlert);
