@@ -107,7 +107,14 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
                     // still showing them as available.
                     if (m_myBooking?.Id > 0)
                     {
-                        await GetPrivateNotesAsync(m_myBooking.Id.ToString());
+                        try
+                        {
+                            await GetPrivateNotesAsync(m_myBooking.Id.ToString());
+                        }
+                        catch (Exception)
+                        {
+                            //Notes could not be loaded; the page keeps what it shows so far
+                        }
                     }
                 }
                 else
@@ -192,7 +199,17 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
                     // tracking.
                     m_userSaveNotesTriggered = true;
 
-                    await SavePrivateNotesAsync(MyNotes);
+                    try
+                    {
+                        await SavePrivateNotesAsync(MyNotes);
+                    }
+                    catch (Exception)
+                    {
+                        m_userSaveNotesTriggered = false;
+
+                        await m_dialogService.DisplayAlertAsync(AppResources.SaveNotesErrorStatusTitleAlert,
+                            AppResources.PleaseTryAgainMessageAlert, AppResources.CancelBtnAlert);
+                    }
 
                     IsBusy = false;
 
@@ -510,6 +527,12 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
                             notes = await m_notesAndRemindersDataService.GetNotes(m_myBooking.Id.ToString());
                         }
                     }
+                    catch (Exception)
+                    {
+                        //The offline copy stays marked for a later sync
+                        IsBusy = false;
+                        return;
+                    }
 
                     if (notes != null)
                     {
@@ -535,8 +558,8 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
                         }
                     }
 
-                    // IsBusy is not reset if GetNotes or a save throws an exception other than an
-                    // auth failure. In that case the Save button stays disabled.
+                    // IsBusy is not reset if the retried GetNotes or a save throws an exception other
+                    // than an auth failure. In that case the Save button stays disabled.
                     IsBusy = false;
                 }
             }
