@@ -356,7 +356,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
             else Payments = null;
 
             // Indicate last payment to help toggle separator
-            Payment paym = Payments?.Last();
+            Payment paym = Payments?.LastOrDefault();
             if (paym != null) paym.IsLast = true;
 
             RaisePropertyChanged(nameof(Payments));
@@ -384,6 +384,8 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
             RaisePropertyChanged(nameof(PricingItems));
 
             // Pricing details
+            IsOutstandingBalanceAboveZero = false;
+            IsRefundDue = false;
             if (itineraryDoc?.Pricing?.Outstanding is decimal outstandingValue)
             {
                 OutstandingBalance = itineraryDoc.Pricing.Outstanding;
