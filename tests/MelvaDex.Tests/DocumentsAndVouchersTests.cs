@@ -37,6 +37,18 @@ public class DocumentsAndVouchersTests
     }
 
     [Fact]
+    public void DocumentsAndAdvice_UpdatedOnTheServerWhileOpening_ShowsEachAdviceOnce()
+    {
+        using var app = new AppSession();
+        app.Do("type xRefEntry MX1001", "type xFirstNameEntry Jamie", "type xLastNameEntry Morgan", "tap Next", "tap itinerary");
+        app.Store.Bookings.Single(b => (string)b["shortRef"] == "MX1001")["itinerary"]!["GeneratedDate"] = DateTime.UtcNow.ToString("o");
+
+        Assert.Contains("!! alert: Documents updated", app.Do("tap advice"));
+        var passports = app.Do("answer OK", "tap Passports and visas");
+        Assert.Single(Regex.Matches(passports, "Passports must be valid for 3 months"));
+    }
+
+    [Fact]
     public void ReadyVoucher_OpensItsPage_AndSendsItToTheOutbox()
     {
         using var app = new AppSession();

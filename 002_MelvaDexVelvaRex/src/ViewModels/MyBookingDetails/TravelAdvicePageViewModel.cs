@@ -1093,6 +1093,15 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
                 }
             }
 
+            //  Start each advice collection afresh so a refill replaces the items
+            StatusCodes = new ObservableCollection<Status>();
+            Passports = new ObservableCollection<Passport>();
+            Visas = new ObservableCollection<Passport>();
+            Tickets = new ObservableCollection<Voucher>();
+            RailCodes = new ObservableCollection<string>();
+            Vaccinations = new ObservableCollection<Vaccination>();
+            HealthAdviceItems = new ObservableCollection<HealthAdvice>();
+
             //  Check if we have any Passengers
             if (itineraryDoc?.AdditionalInfo?.Status.Type != null)
             {
@@ -1329,7 +1338,7 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
         }
 
         /// <summary>
-        /// Builds the price summary. Unlike the advice collections, each collection here is
+        /// Builds the price summary. Each collection here is
         /// recreated if it was set to null, or cleared otherwise, before it is filled, so a refresh
         /// after an update replaces the items instead of adding to them.
         /// </summary>
