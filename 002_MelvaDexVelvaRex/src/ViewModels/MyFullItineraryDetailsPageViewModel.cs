@@ -828,7 +828,7 @@ namespace MelvaDex.VelvaRex.ViewModels
                 {
                     string voucherAvailableMessage = string.Empty;
 
-                    if (!string.IsNullOrWhiteSpace(myExcursionProduct.BookingStatus.Vouchers))
+                    if (!string.IsNullOrWhiteSpace(myExcursionProduct.BookingStatus?.Vouchers))
                     {
                         voucherAvailableMessage = AppResources.VoucherNotReadyDueDateMessageAlert + myExcursionProduct.BookingStatus.Vouchers;
                     }
