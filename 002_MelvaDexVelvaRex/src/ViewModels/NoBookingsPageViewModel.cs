@@ -147,6 +147,12 @@ namespace MelvaDex.VelvaRex.ViewModels
 			base.OnNavigatedFrom(parameters);
 		}
 
+		public override void OnNavigatedTo(INavigationParameters parameters)
+		{
+			IsOnNoBookingsPage = true;
+			base.OnNavigatedTo(parameters);
+		}
+
 		private DelegateCommand m_addBookingCommand;
 		public DelegateCommand AddBookingCommand =>
 			m_addBookingCommand ?? (m_addBookingCommand = new DelegateCommand(ExecuteAddBookingCommand, CanExecuteAddBookingCommand).ObservesProperty(() => IsRefreshing));
