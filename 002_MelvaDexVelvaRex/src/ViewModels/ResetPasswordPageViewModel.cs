@@ -207,13 +207,21 @@ namespace MelvaDex.VelvaRex.ViewModels
                             //The request likely failed after the access token expired, try refreshing the token and request again
                             var isTokenRefreshed = await m_identityDataService.RefreshTokenAsync();
 
-                            // A second authentication failure on the retry is not caught here and
-                            // escapes the async void handler.
+                            // A second authentication failure on the retry is treated like a failed
+                            // token refresh.
                             if (isTokenRefreshed)
                             {
-                                await m_accountDataService.GetAccountAsync();
+                                try
+                                {
+                                    await m_accountDataService.GetAccountAsync();
+                                }
+                                catch (MelvaDex.CommonCode.Exceptions.ServiceAuthenticationException)
+                                {
+                                    isTokenRefreshed = false;
+                                }
                             }
-                            else
+
+                            if (!isTokenRefreshed)
                             {
                                 //If we have an invalid autentication
                                 Settings.LoginId = 0;
@@ -324,9 +332,16 @@ namespace MelvaDex.VelvaRex.ViewModels
                                     // and sign-in still proceeds.
                                     if (isTokenRefreshed)
                                     {
-                                        isDeviceRegistered =
-                                        await m_notificationDataService.RegisterDevice(installIdString, os, appVersion,
-                                                                                        deviceType);
+                                        try
+                                        {
+                                            isDeviceRegistered =
+                                            await m_notificationDataService.RegisterDevice(installIdString, os, appVersion,
+                                                                                            deviceType);
+                                        }
+                                        catch (MelvaDex.CommonCode.Exceptions.ServiceAuthenticationException)
+                                        {
+                                            isDeviceRegistered = false;
+                                        }
                                     }
                                 }
                             }
