@@ -1014,6 +1014,11 @@ namespace MelvaDex.VelvaRex.ViewModels
             });
 
             // Depends on m_myAccountdetails, which is only set once account details have loaded.
+            if (m_myAccountdetails == null)
+            {
+                return;
+            }
+
             var navParameters = new NavigationParameters
             {
                 {"maxLinkedAccounts", m_myAccountdetails.MaxLinkedAccounts}
@@ -1139,9 +1144,12 @@ namespace MelvaDex.VelvaRex.ViewModels
                                 // show the same state.
                                 m_eventAggregator.GetEvent<UserToggledHideCancelledBookingsSettingEvent>().Publish();
 
-                                m_myAccountdetails.HideCancelledBookings = true;
+                                if (m_myAccountdetails != null)
+                                {
+                                    m_myAccountdetails.HideCancelledBookings = true;
 
-                                await BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                    await BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                }
                             }
                             else
                             {
@@ -1199,9 +1207,12 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                                 m_eventAggregator.GetEvent<UserToggledHideCancelledBookingsSettingEvent>().Publish();
 
-                                m_myAccountdetails.HideCancelledBookings = false;
+                                if (m_myAccountdetails != null)
+                                {
+                                    m_myAccountdetails.HideCancelledBookings = false;
 
-                                await BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                    await BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                }
                             }
                             else
                             {
@@ -1301,9 +1312,12 @@ namespace MelvaDex.VelvaRex.ViewModels
                                         },
                                     });
 
-                                m_myAccountdetails.SuppressSharedData = true;
+                                if (m_myAccountdetails != null)
+                                {
+                                    m_myAccountdetails.SuppressSharedData = true;
 
-                                await BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                    await BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                }
                             }
                             else
                             {
@@ -1357,9 +1371,12 @@ namespace MelvaDex.VelvaRex.ViewModels
                                         },
                                     });
 
-                                m_myAccountdetails.SuppressSharedData = false;
+                                if (m_myAccountdetails != null)
+                                {
+                                    m_myAccountdetails.SuppressSharedData = false;
 
-                                await BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                    await BlobCache.UserAccount.InsertObject("account", m_myAccountdetails);
+                                }
                             }
                             else
                             {
