@@ -255,12 +255,12 @@ namespace MelvaDex.VelvaRex.ViewModels
             bool isBrowserOpened;
 
             // The "https" check is already covered by the "http" prefix, so any scheme beginning
-            // with "http" takes this branch. A string that is not an absolute URI makes new Uri
-            // throw here, and this async void method has nothing to catch it.
-            if (url.StartsWith("http") || url.StartsWith("https"))
+            // with "http" takes this branch. A string that is not an absolute URI goes to the
+            // external launcher instead, which reports the failure as an alert.
+            if ((url.StartsWith("http") || url.StartsWith("https")) && Uri.TryCreate(url, UriKind.Absolute, out var webUri))
             {
                 // Use default browser if it is a web URL
-                isBrowserOpened = await Browser.OpenAsync(new Uri(url), new BrowserLaunchOptions()
+                isBrowserOpened = await Browser.OpenAsync(webUri, new BrowserLaunchOptions()
                 {
                     LaunchMode = BrowserLaunchMode.SystemPreferred
                 });
