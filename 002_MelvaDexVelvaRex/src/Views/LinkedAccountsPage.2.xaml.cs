@@ -101,6 +101,7 @@ namespace MelvaDex.VelvaRex.Views
             {
                 LinkedAccountTemplate linkedItem = new LinkedAccountTemplate();
                 linkedItem.BindingContext.IsAutoSizingRequired = true;
+                bool revertingSwitch = false;
                 linkedItem.BindingContext.RequireRefreshSwitch.CheckedChanged += async (s, e) =>
                 {
                     Switch switchRefresh = s as Switch;
@@ -108,9 +109,13 @@ namespace MelvaDex.VelvaRex.Views
                     if (person.IsExisting)
                     {
                         // A profile with IsExisting set cannot change its refresh flag, so the
-                        // switch is flipped back; that flip raises CheckedChanged again and
-                        // returns here once more, ending with the switch back in its first state.
+                        // switch is flipped back; the CheckedChanged raised by that flip is
+                        // ignored, leaving the switch in its first state.
+                        if (revertingSwitch)
+                            return;
+                        revertingSwitch = true;
                         switchRefresh.IsToggled = !switchRefresh.IsToggled;
+                        revertingSwitch = false;
                         return;
                     }
                     if (!person.IsExisting)
