@@ -127,9 +127,9 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails.FullItinerary
 			var day = e.CurrentSelection.FirstOrDefault() as Day;
 
 			// Stops OnScrolled from turning this scroll into another selection change.
+			// OnScrolled clears the flag when the resulting scroll event arrives.
 			m_scrollProgrammically = true;
-			xTourItineraryDayCollection.ScrollTo(day, position: ScrollToPosition.Center);
-			m_scrollProgrammically = false;
+			xTourItineraryDayCollection.ScrollTo(day, position: ScrollToPosition.Center, animate: false);
 		}
 
 		private void OnTourItineraryDaysListViewItemTapped(object sender, ItemTappedEventArgs e)
