@@ -40,6 +40,6 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails
         public string OptionalInformation => string.IsNullOrWhiteSpace(this.Information) ? AppResources.NoneLabel : this.Information;
 
         [JsonIgnore]
-        public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(this.ItineraryNotes) ? null : string.Format(this.ItineraryNotes.Replace("<br />", "{0}"), Environment.NewLine);
+        public string FormattedItineraryNotes => string.IsNullOrWhiteSpace(this.ItineraryNotes) ? null : this.ItineraryNotes.Replace("<br />", Environment.NewLine);
     }
 }

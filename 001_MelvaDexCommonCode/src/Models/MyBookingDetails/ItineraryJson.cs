@@ -171,7 +171,7 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails
 
 #nullable enable
         [JsonIgnore]
-        public string? FormattedItineraryNotes => !string.IsNullOrWhiteSpace(ItineraryNotes) ? string.Format(ItineraryNotes.Replace("<br />", "{0}"), Environment.NewLine) : null;
+        public string? FormattedItineraryNotes => !string.IsNullOrWhiteSpace(ItineraryNotes) ? ItineraryNotes.Replace("<br />", Environment.NewLine) : null;
 #nullable restore
     }
     public class Miscellaneous
@@ -199,7 +199,7 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails
 
 #nullable enable
         [JsonIgnore]
-        public string? FormattedItineraryNotes => !string.IsNullOrWhiteSpace(ItineraryNotes) ? string.Format(ItineraryNotes.Replace("<br />", "{0}"), Environment.NewLine) : null;
+        public string? FormattedItineraryNotes => !string.IsNullOrWhiteSpace(ItineraryNotes) ? ItineraryNotes.Replace("<br />", Environment.NewLine) : null;
 #nullable restore
     }
 
