@@ -7,11 +7,11 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails {
 	public partial class TravelAdvicePage : BasePage {
 
 		/// <summary>
-		/// Builds one payment row in code: the name on the left and the amount on the right. The
+		/// Builds one pricing item row in code: the name on the left and the amount on the right. The
 		/// two amount labels share one column, and their visibility bindings are driven by the same
 		/// "Label" value, so a row shows either the regular or the bold amount.
 		/// </summary>
-		ViewCell CreatePaymentCell () {
+		ViewCell CreatePricingItemCell () {
 			var cell = new ViewCell ();
 			var nameScope = new NameScope ();
 			// The cell gets its own name scope, so the "xPaymentLabel" name registered below

@@ -14,13 +14,13 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
         /// two rows, the second holding the divider. Bindings take their values from each item's
         /// BindingContext, so every path below must exist on the row item.
         /// </summary>
-        private ViewCell LoadDataTemplate()
+        private ViewCell CreatePaymentCell()
         {
-            var _dataTemplate = new ViewCell();
+            var _viewCell = new ViewCell();
     
             // Column 0 is "*" so a long description or card number shrinks first, while column 1
             // is "Auto" and keeps the date and amount at full width.
-            var _gridType = new Grid
+            var _grid = new Grid
             {
                 ColumnSpacing = 4,
                 Margin = new Thickness(0, 0, 0, 4),
@@ -80,7 +80,7 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
                 converterParameter: xBasePage));
             _stackLayoutPaymentDate.Children.Add(_labelAmount);
 
-            _gridType.Children.Add(_stackLayoutPaymentDate);
+            _grid.Children.Add(_stackLayoutPaymentDate);
 
 
             
@@ -108,7 +108,7 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
             _labelCardNumber.SetBinding(VisualElement.IsVisibleProperty, new Binding("CardNumber") { Converter = (IValueConverter)Application.Current.Resources["NullToNotVisibleConverter"]});
             _stackLayoutDescription.Children.Add(_labelCardNumber);
             
-            _gridType.Children.Add(_stackLayoutDescription);
+            _grid.Children.Add(_stackLayoutDescription);
             
             
             // The divider spans both columns in row 1; since that row is "Auto", the row collapses
@@ -124,14 +124,14 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
             // Inverting IsLast hides the divider only under the last row.
             _boxViewLinkLine.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsLast", converter: (IValueConverter) Application.Current.Resources["InvertBooleanConverter"]));
             
-            _gridType.Children.Add(_boxViewLinkLine);
+            _grid.Children.Add(_boxViewLinkLine);
             
 
 
             
-            _dataTemplate.View = _gridType;
+            _viewCell.View = _grid;
 
-            return _dataTemplate;
+            return _viewCell;
         }
     }
 }

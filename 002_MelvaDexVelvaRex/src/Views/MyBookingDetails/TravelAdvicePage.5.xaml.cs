@@ -6,7 +6,7 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
 {
   public partial class TravelAdvicePage : BasePage
   {
-    private DataTemplate CreateTravelAdviceItemTemplate()
+    private DataTemplate CreateMiscellaneousItemTemplate()
     {
       // The factory runs once per realized cell, so each row gets its own labels and bindings.
       return new DataTemplate(() =>

@@ -12,9 +12,9 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
         /// </summary>
         private void SetListTemplates()
         {
-            this.xPricingItemsListView.ItemTemplate = new DataTemplate(this.CreatePaymentCell);
-            this.xPaymentsListView.ItemTemplate = new DataTemplate(this.LoadDataTemplate);
-            this.xMiscellaneousListView.ItemTemplate = this.CreateTravelAdviceItemTemplate();
+            this.xPricingItemsListView.ItemTemplate = new DataTemplate(this.CreatePricingItemCell);
+            this.xPaymentsListView.ItemTemplate = new DataTemplate(this.CreatePaymentCell);
+            this.xMiscellaneousListView.ItemTemplate = this.CreateMiscellaneousItemTemplate();
             this.xAmendmentsListView.ItemTemplate = CreateAdviceTextTemplate();
             this.xVouchersListView.ItemTemplate = this.CreateVoucherItemTemplate();
             this.xStatusCodesListView.ItemTemplate = this.CreateStatusItemTemplate();
