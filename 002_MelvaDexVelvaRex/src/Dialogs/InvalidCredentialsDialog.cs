@@ -288,10 +288,10 @@ namespace MelvaDex.VelvaRex.Dialogs
             xRedirectBusyIndicator.WidthRequest = 100;
             xRedirectBusyIndicator.SetBinding(ActivityIndicator.IsRunningProperty, new Binding(){Path = "IsBusy"});
             xRedirectBusyIndicator.SetBinding(VisualElement.IsVisibleProperty, new Binding(){Path = "IsBusy"});
-            var doubleExtension = new OnPlatform<double>();
-            doubleExtension.Platforms.Add(new On {Platform = new[] {"Android"}, Value = "1"});
-            doubleExtension.Platforms.Add(new On {Platform = new[] {"iOS"}, Value = "2"});
-            xRedirectBusyIndicator.SetValue(VisualElement.ScaleProperty, (double)doubleExtension);
+            var busyIndicatorScale = new OnPlatform<double>();
+            busyIndicatorScale.Platforms.Add(new On {Platform = new[] {"Android"}, Value = "1"});
+            busyIndicatorScale.Platforms.Add(new On {Platform = new[] {"iOS"}, Value = "2"});
+            xRedirectBusyIndicator.SetValue(VisualElement.ScaleProperty, (double)busyIndicatorScale);
             xRootGrid.Children.Add(xRedirectBusyIndicator);
 
             var xContentScrollView = new ScrollView();

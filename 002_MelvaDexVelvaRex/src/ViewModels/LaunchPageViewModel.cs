@@ -482,8 +482,8 @@ namespace MelvaDex.VelvaRex.ViewModels
                     {
                         // The result only feeds analytics; the user gets no alert in either case
                         // here.
-                        bool requestResetPasswordAsync = await m_accountDataService.RequestResetPasswordAsync(ReferenceNumber, FirstName, LastName);
-                        if (requestResetPasswordAsync)
+                        bool isResetPasswordRequested = await m_accountDataService.RequestResetPasswordAsync(ReferenceNumber, FirstName, LastName);
+                        if (isResetPasswordRequested)
                         {
                             Microsoft.AppCenter.Analytics.Analytics.TrackEvent(
                             ForgotPasswordButtonTapped, new Dictionary<string, string>() { { "Status", "Success - Request to reset password" } });

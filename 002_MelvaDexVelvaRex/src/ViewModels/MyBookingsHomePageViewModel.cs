@@ -1200,7 +1200,7 @@ namespace MelvaDex.VelvaRex.ViewModels
                 // it as a wall-clock reading in the "from" zone (TimeZoneInfo.Local) rather than
                 // checking its Kind against that zone. Example: 14:05 on the device in a UTC+1
                 // zone becomes 22:05 for a booking in a UTC+9 zone.
-                DateTime foo = new DateTime(DateTime.Now.Ticks, DateTimeKind.Unspecified);
+                DateTime localNow = new DateTime(DateTime.Now.Ticks, DateTimeKind.Unspecified);
 
                 TimeZoneInfo from = TimeZoneInfo.Local;
 
@@ -1214,9 +1214,9 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                         // The id is passed unchanged to the platform lookup, so whether an IANA id
                         // resolves depends on the time zone database of the device.
-                        TimeZoneInfo too = TimeZoneInfo.FindSystemTimeZoneById(booking.IanaTimeZoneId);
+                        TimeZoneInfo to = TimeZoneInfo.FindSystemTimeZoneById(booking.IanaTimeZoneId);
 
-                        DateTime result = TimeZoneInfo.ConvertTime(foo, from, too);
+                        DateTime result = TimeZoneInfo.ConvertTime(localNow, from, to);
 
                         // The "HH:mm" format is 24-hour, for example "07:30" or "19:45".
                         booking.LocalTime = result.ToString("HH:mm").ToUpper();
@@ -1262,13 +1262,13 @@ namespace MelvaDex.VelvaRex.ViewModels
                 {
                     timeZoneId = booking.IanaTimeZoneId;
 
-                    DateTime foo = new DateTime(DateTime.Now.Ticks, DateTimeKind.Unspecified);
+                    DateTime localNow = new DateTime(DateTime.Now.Ticks, DateTimeKind.Unspecified);
 
                     TimeZoneInfo from = TimeZoneInfo.Local;
 
-                    TimeZoneInfo too = TimeZoneInfo.FindSystemTimeZoneById(booking.IanaTimeZoneId);
+                    TimeZoneInfo to = TimeZoneInfo.FindSystemTimeZoneById(booking.IanaTimeZoneId);
 
-                    DateTime result = TimeZoneInfo.ConvertTime(foo, from, too);
+                    DateTime result = TimeZoneInfo.ConvertTime(localNow, from, to);
 
                     booking.LocalTime = result.ToString("HH:mm").ToUpper();
                 }

@@ -224,14 +224,14 @@ namespace MelvaDex.CommonCode.Models.MyBookingDetails
 				{
 					// Over 60 minutes splits into hours and minutes, e.g. 125 gives 2 hours 5
 					// minutes. An exact multiple such as 120 shows "2 hours 0 mins".
-					var remainder = Statistics.DepartureDelay;
-					var quotient = remainder / 60;
-					var remainder2 = remainder % 60;
+					var delay = Statistics.DepartureDelay;
+					var hours = delay / 60;
+					var minutes = delay % 60;
 
-					if (remainder2 == 1)
-						return quotient + AppResources.HoursLabel + remainder2 + AppResources.OneMinLabel + AppResources.FlightDelayedLabel;
+					if (minutes == 1)
+						return hours + AppResources.HoursLabel + minutes + AppResources.OneMinLabel + AppResources.FlightDelayedLabel;
 					else
-						return quotient + AppResources.HoursLabel + remainder2 + AppResources.MoreThanOneMinLabel + AppResources.FlightDelayedLabel;
+						return hours + AppResources.HoursLabel + minutes + AppResources.MoreThanOneMinLabel + AppResources.FlightDelayedLabel;
 				}
 				else if (Statistics?.DepartureDelay < 0)
 					return AppResources.FlightDepartedLabel;

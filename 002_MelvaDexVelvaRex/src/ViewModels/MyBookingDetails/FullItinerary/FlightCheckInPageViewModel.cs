@@ -168,13 +168,13 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
 
             // Tries the in-app system browser first. When it reports failure, the same address is
             // opened in the external browser.
-            var isBrowserOpenAsync = await Browser.OpenAsync(new Uri(checkInUrl),
+            var isBrowserOpened = await Browser.OpenAsync(new Uri(checkInUrl),
                 new BrowserLaunchOptions()
                 {
                     LaunchMode = BrowserLaunchMode.SystemPreferred
                 });
 
-            if (!isBrowserOpenAsync)
+            if (!isBrowserOpened)
             {
                 await LaunchCheckInUrlWithExternalBrowserAsync();
             }

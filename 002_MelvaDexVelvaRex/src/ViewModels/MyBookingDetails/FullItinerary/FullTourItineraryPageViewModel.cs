@@ -196,8 +196,8 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
                             // Taken from the end of the list, which already holds the days added
                             // in earlier passes, so the dates keep moving forward.
                             Day lastTourDay = TourItineraryDays.Last();
-                            DateTime firstTourDayTourDay = lastTourDay.TourDayDate;
-                            DateTime frontDate = firstTourDayTourDay.Add(new TimeSpan(1, 0, 0, 0));
+                            DateTime lastTourDayDate = lastTourDay.TourDayDate;
+                            DateTime frontDate = lastTourDayDate.Add(new TimeSpan(1, 0, 0, 0));
 
                             TourItineraryDays.Add(new Day
                             {
