@@ -305,7 +305,7 @@ namespace MelvaDex.VelvaRex.Dialogs
         /// </summary>
         private static string Translate(string key)
         {
-            return (string)((Xamarin.Forms.Xaml.IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

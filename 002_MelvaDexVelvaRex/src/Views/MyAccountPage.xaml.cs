@@ -27,7 +27,7 @@ namespace MelvaDex.VelvaRex.Views
 			ICommand command = sender == this.xHideCancelledBookingsSwitch ? viewModel.ToggleHideCancelledBookingsSettingCommand
 				: sender == this.xHidePricingSwitch ? viewModel.ToggleHidePricingIfLoggedOutSettingCommand
 				: sender == this.xFingerprintSwitch ? viewModel.ToggleEnableFingerprintAuthSettingCommand
-				: (ICommand)viewModel.ToggleUseDevEnvironmentSettingCommand;
+				: viewModel.ToggleUseDevEnvironmentSettingCommand;
 			if (command.CanExecute(e.Value))
 				command.Execute(e.Value);
 		}
