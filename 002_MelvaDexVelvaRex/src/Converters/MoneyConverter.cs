@@ -52,15 +52,11 @@ namespace MelvaDex.VelvaRex.Converters
                 }
                 else if (ReturnOnlyIntegralPart)
                 {
-                    var intPart = (int)currency;
-                    var currencyString = intPart.ToString("N", CultureInfo.InvariantCulture);
                     // Truncates toward zero with no grouping, for example 1234.99 gives "1234".
-                    currencyString = ((int)currency).ToString();
-                    return currencyString;
+                    return ((int)currency).ToString();
                 }
                 else if (ReturnOnlyPencePart)
                 {
-                    var floorVal = Math.Floor(currency);
                     // Takes the two-digit pence, truncated: 12.345 gives a fraction of .345 and 34
                     // pence, shown as "34". Values under 10 are zero-padded, so .05 gives "05".
                     var fractionalValue = currency % 1.0m;

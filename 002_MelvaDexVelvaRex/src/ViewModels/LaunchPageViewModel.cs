@@ -779,7 +779,6 @@ namespace MelvaDex.VelvaRex.ViewModels
                             
                             await RegisterDevice();
 
-                            var uri = m_navigationService.GetNavigationUriPath();
 
                             // The two flags record which page started the login; each is cleared
                             // before navigating so it applies to one login only. Three levels up
@@ -832,7 +831,6 @@ namespace MelvaDex.VelvaRex.ViewModels
                                                             AppResources.CancelBtnAlert);
             }
 
-            var uriItem = m_navigationService.GetNavigationUriPath();
             IsBusy = false;
             return;
         }

@@ -349,7 +349,6 @@ namespace MelvaDex.VelvaRex.ViewModels
                     AppResources.NoNetworkConnectionMessageAlert, AppResources.CancelBtnAlert);
             }
 
-            var navPath1 = m_navigationService.GetNavigationUriPath();
 
             IsBusy = false;
         }

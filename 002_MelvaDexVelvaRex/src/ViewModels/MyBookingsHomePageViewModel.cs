@@ -1163,11 +1163,6 @@ namespace MelvaDex.VelvaRex.ViewModels
                     {
                         await m_navigationService.NavigateAsync("../LaunchPage");
                     }
-                    else
-                    {
-                        // The local value is assigned but never read.
-                        var otherLoggedInUserHasNoBookings = m_userHasUpdatedBookingList;
-                    }
                 }
             }
         }

@@ -1836,9 +1836,7 @@ namespace MelvaDex.VelvaRex.ViewModels
 
                 if (bookings != null && bookings.Count() > 0)
                 {
-                    var orderedBookings = bookings.OrderBy(b => b.DepartureDate);
-
-                    return orderedBookings;
+                    return bookings.OrderBy(b => b.DepartureDate);
                 }
             }
             catch (KeyNotFoundException)

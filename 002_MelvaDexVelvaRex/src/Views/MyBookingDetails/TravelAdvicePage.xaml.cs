@@ -35,7 +35,6 @@ namespace MelvaDex.VelvaRex.Views.MyBookingDetails
             }
             m_pageInitialised = true;
 
-            var xvm = BindingContext;
 
             // Price Summary starts expanded as the default open section.
             xPriceSummaryExpander.IsExpanded = true;
