@@ -137,15 +137,15 @@ public class BookingToolsTests
     }
 
     [Fact]
-    public void AddingAnAddress_NeedsTheLastOneFilled_AndDeleteRemovesOnlyAnInvalidOne()
+    public void AddingAnAddress_NeedsTheLastOneFilled_AndDeleteRemovesAnyRowButTheLast()
     {
         using var app = LoggedIn();
 
         Assert.Contains("!! alert: Email address required", app.Do("tap Share", "tap Add another address"));
 
-        var rows = app.Do("answer OK", "type #1 friend@example.com", "tap Add another address", "type #3 pal@", "tap #4");
-        Assert.DoesNotContain("pal@", rows);
-        Assert.Contains("friend@example.com", app.Do("tap #2"));
+        var rows = app.Do("answer OK", "type #1 friend@example.com", "tap Add another address", "type #3 pal@example.com", "tap #2");
+        Assert.DoesNotContain("friend@example.com", rows);
+        Assert.Contains("pal@example.com", app.Do("tap #2"));
     }
 
     [Fact]

@@ -90,7 +90,7 @@ public class DocumentsAndVouchersTests
     }
 
     [Fact]
-    public void EmailSeveralVouchers_TicksVouchers_SuggestsContacts_AndSendsToEachAddress()
+    public void EmailSeveralVouchers_TicksVouchers_SuggestsContacts_AndSendsToEachAddressNotRemoved()
     {
         using var app = new AppSession();
         File.WriteAllText(Path.Combine(MelvaDex.Device.Phone.DataFolder, "contacts.json"),
@@ -108,7 +108,9 @@ public class DocumentsAndVouchersTests
 
         var second = app.Do("tap pat.lee@example.com", "tap Add another address");
         var secondEntry = Regex.Matches(second, @"#(\d+) \[Entry Email address: \]")[0].Groups[1].Value;
-        var sent = app.Do($"type #{secondEntry} jo@example.com", "tap Send");
+        var third = app.Do($"type #{secondEntry} jo@example.com", "tap Add another address");
+        var thirdEntry = int.Parse(Regex.Matches(third, @"#(\d+) \[Entry Email address: \]")[0].Groups[1].Value);
+        var sent = app.Do($"type #{thirdEntry} ann@example.com", $"tap #{thirdEntry + 1}", "tap Send");
 
         Assert.Contains("!! alert: Success | The vouchers have been sent.", sent);
         Assert.Contains(app.Store.Outbox, line => line.Contains("to=pat.lee@example.com") && line.Contains("products 13, 17"));

@@ -532,28 +532,22 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails
             return true;
         }
         /// <summary>
-        /// The row is removed only when its address fails the pattern check and more than one row
-        /// remains. The list therefore never drops below one row, which validation and add both
-        /// rely on.
+        /// The row is removed only when more than one row remains. The list therefore never drops
+        /// below one row, which validation and add both rely on.
         /// </summary>
         private void ExecuteDeleteEmailCommand(Email parameter)
         {
             // Verify parameter passed in
             if (parameter != null)
             {
-                if (!Regex.IsMatch(parameter.Address,
-                    @"^(?("")("".+?(?<!\\)""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9][\-a-z0-9]{0,22}[a-z0-9]))$",
-                    RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250)))
+                if (Emails?.Count > 1)
                 {
-                    if (Emails?.Count > 1)
+                    if (Emails.Contains(parameter))
                     {
-                        if (Emails.Contains(parameter))
-                        {
-                            Emails.Remove(parameter);
-                            
-                            // Force observable collection to reload
-                            RaisePropertyChanged(nameof(Emails));
-                        }
+                        Emails.Remove(parameter);
+                        
+                        // Force observable collection to reload
+                        RaisePropertyChanged(nameof(Emails));
                     }
                 }
             }

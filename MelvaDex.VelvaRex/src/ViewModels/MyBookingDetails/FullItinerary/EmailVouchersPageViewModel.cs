@@ -179,10 +179,9 @@ namespace MelvaDex.VelvaRex.ViewModels.MyBookingDetails.FullItinerary
 
         private void ExecuteDeleteEmailCommand(Email parameter)
         {
-            // A row is removed only when its address does not match the email pattern, and only
-            // while more than one row remains, so the list never becomes empty. A null parameter
-            // does nothing.
-            if (parameter is { } && !Regex.IsMatch(parameter.Address, @"^(?(\"")(\"".+?(?<!\\)\""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9][\-a-z0-9]{0,22}[a-z0-9]))$", RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250)))
+            // A row is removed only while more than one row remains, so the list never becomes
+            // empty. A null parameter does nothing.
+            if (parameter is { })
             {
                 if (Emails?.Count > 1 && Emails.Contains(parameter))
                 {
